@@ -1,0 +1,9 @@
+using Ats.Model.YuKon;
+
+namespace Brivalin.DX.Common.BaseData
+{
+    public interface IPairQuotes
+    {
+        Pairquotes GetPairquotes(string pair);
+    }
+}

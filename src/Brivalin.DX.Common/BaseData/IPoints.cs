@@ -1,0 +1,10 @@
+using Ats.Model.DX;
+using System.Collections.Generic;
+
+namespace Brivalin.DX.Common.BaseData
+{
+    public interface IPoints
+    {
+        List<Points> GetPoints(string pair);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Brivalin.DX.Common.Option
+{
+    public interface ISendFxoPricData
+    {
+        void PriceDataShow(FxOptionPriceData data);
+    }
+}

@@ -1,0 +1,406 @@
+using Brivalin.Common;
+using Brivalin.Common.Core;
+using Brivalin.Common.Data;
+using Brivalin.DX.Common.Option.Func;
+using Ats.DAL.Interface;
+using Ats.DAL.Interface.DX;
+using Ats.DAL.Interface.Pricing;
+using Ats.Foundation.Condition;
+using Ats.Foundation.Message;
+using Ats.Foundation.Utils;
+using Ats.Model;
+using Ats.Model.Common;
+using Ats.Model.DX;
+using Ats.Model.DX.PeSvr;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brivalin.DX.Common.Option.YieldCurve
+{
+    public class TrYieldCurveImpl :IBaseData, IYieldCurve
+    {
+        public IPsSvrDALServer IPsSvrDALServer { get; set; }
+
+        public IAdbChoices IAdbChoices { get; set; }
+        BidirectionalMapping<string, string> fieldMap = new BidirectionalMapping<string, string>();
+
+        BidirectionalMapping<string, string> MonthMap = new BidirectionalMapping<string, string>();
+
+        Dictionary<string, DxYieldcurveProperty> dicYieldcurve = new Dictionary<string, DxYieldcurveProperty>();
+
+
+
+        Dictionary<string, List<DxYieldcurveCurvedata>> dicCurvedata = new Dictionary<string, List<DxYieldcurveCurvedata>>();
+
+        string baseDate = DateTimeEx.ServerTime.ToString("yyyyMMdd");
+        string startdate ="T+2";
+        BidirectionalMapping<string, string> sdateconvMap = new BidirectionalMapping<string, string>();
+
+        BidirectionalMapping<string, string> MdtMap = new BidirectionalMapping<string, string>();
+        Dictionary<string, List<DxYieldcurveDatavalues>> dicCurveValues = new Dictionary<string, List<DxYieldcurveDatavalues>>();
+        Dictionary<string, BidirectionalMapping<string, string>> dicMdt = new Dictionary<string, BidirectionalMapping<string, string>>();
+
+        public TrFuncImpl ICalender { get; set; }
+
+        public IDxYieldcurvePropertyDALServer IDxYieldcurvePropertyDALServer { get; set; }
+
+        public IDxYieldcurveDatavaluesDALServer IDxYieldcurveDatavaluesDALServer { get; set; }
+
+        public IDxYieldcurveCurvedataDALServer IDxYieldcurveCurvedataDALServer { get; set; }
+
+
+
+        public void Load()
+        {
+                try
+                {
+                    List<Adbchoicesvalues> adbr=IAdbChoices.GetAdbchoicesvalues("DXPriceField");
+                    List<Adbchoicesvalues> Month = IAdbChoices.GetAdbchoicesvalues("Month_Code");
+                    if (adbr.Count>0)
+                    {
+                        foreach (Adbchoicesvalues item in adbr)
+                        {
+                            fieldMap.Add(item.Internalvalue, item.Itemdisplayname);
+
+                        }
+
+
+                    }
+                    if (Month.Count > 0)
+                    {
+                        foreach (Adbchoicesvalues item in Month)
+                        {
+                            MonthMap.Add(item.Internalvalue, item.Itemdisplayname);
+
+                        }
+
+
+                    }
+
+                    ThreadPoolHelper.QueueUserWorkItem(o =>
+                    {
+                        Condition c = new Condition();
+                        c.TableName = typeof(DxYieldcurveProperty).Name;
+                        AtsMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
+
+                        if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
+                        {
+                            foreach (var item in msg.Body)
+                            {
+                                if (!string.IsNullOrEmpty(item.CurvesShortname)&& !dicYieldcurve.ContainsKey(item.CurvesShortname))
+                                    dicYieldcurve.Add(item.CurvesShortname, item);
+                            }
+                        }
+
+                        List<DxYieldcurveDatavalues> curvelist = new List<DxYieldcurveDatavalues>();
+                        Condition c1 = new Condition();
+                        c1.TableName = typeof(DxYieldcurveDatavalues).Name;
+                        c1.AndCondition("Location", "PINGO");
+                        AtsMsg<List<DxYieldcurveDatavalues>> msg1 = IDxYieldcurveDatavaluesDALServer.Select(c1);
+
+                        if (WebServicesHelper.CheckResult(msg1.Header, false) && msg1.Body != null)
+                        {
+                            curvelist = msg1.Body;
+                        }
+
+                     
+
+                        if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
+                        {
+                            
+                            foreach (DxYieldcurveProperty item in msg.Body)
+                            {
+                                List<DxYieldcurveDatavalues> curveval= curvelist.Where(a =>
+                                {
+                                    if (item.Currencies == a.Currency)
+                                    {
+                                        return true;
+                                    }
+                                    return false;
+                                }).ToList();
+
+                                if (item.Currencies.Equals("HKD"))
+                                    startdate = "T+0";
+                                else
+                                    startdate = "T+2";
+
+
+                                MdtMap = new BidirectionalMapping<string, string>();
+
+                                GetTDate1(item.Currencies);
+
+                                List<string> tenors = curveval.Select(po => po.Term).Distinct().ToList();
+                                
+                                FuncIn fn = new FuncIn();
+                                fn.Type = "2";
+                                fn.Underlying = item.Currencies;
+                                fn.CalcDate = sdateconvMap.GetT2(startdate);
+                                fn.Tenors = tenors;
+
+                                List<FuncOut> lst= ICalender.CalcDate(fn);
+
+
+                                foreach (FuncOut item1 in lst)
+                                {
+                                    if(!MdtMap.ContainsT1(item1.Tenor))
+                                        MdtMap.Add(item1.Tenor, FormartDate(item1.Maturity));
+                                }
+
+                                GetTDate2("ON","T+0",item.Currencies);
+                                GetTDate2("TN", "T+1", item.Currencies);
+                                GetTDate2("SN", startdate, item.Currencies);
+
+
+                                
+
+                                if (!dicMdt.ContainsKey(item.CurvesShortname))
+                                    dicMdt.Add(item.CurvesShortname, MdtMap);
+
+                                if (!dicCurveValues.ContainsKey(item.CurvesShortname))
+                                {
+                                    dicCurveValues.Add(item.CurvesShortname, curveval);
+                                }
+                            }
+                        }
+                    });
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error(ex);
+                }
+
+            
+
+        }
+
+        private List<DxYieldcurveCurvedata> GetDicCurvedata(string curvesShortname)
+        {
+            List<DxYieldcurveCurvedata> dxYieldcurvePropertys = new List<DxYieldcurveCurvedata>();
+            Condition c = new Condition();
+
+            c.TableName = typeof(DxYieldcurveCurvedata).Name;
+            c.AndCondition("CurvesShortname", curvesShortname);
+            AtsMsg<List<DxYieldcurveCurvedata>> msg = IDxYieldcurveCurvedataDALServer.Select(c);
+
+            if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null && msg.Body.Count>0)
+            {
+                foreach (DxYieldcurveCurvedata item in msg.Body)
+                {
+
+                    List<DxYieldcurveDatavalues> curveval = dicCurveValues[item.CurvesShortname].Where(a =>
+                     {
+                         if (item.DatakeysShortname == a.DatakeysShortname)
+                         {
+                             return true;
+                         }
+                         return false;
+                     }).ToList();
+
+                    BidirectionalMapping<string, string> MdtMap = new BidirectionalMapping<string, string>();
+                    MdtMap=dicMdt[item.CurvesShortname];
+
+                    if (curveval.Count>0)
+                    {
+                        item.Ask = curveval[0].Ask.HasValue ? curveval[0].Ask.Value : decimal.Zero;
+                        item.Bid = curveval[0].Bid.HasValue ? curveval[0].Bid.Value : decimal.Zero;
+                        item.Mid = (item.Ask + item.Bid)/2;
+
+                        if (item.Term != null&& MdtMap.ContainsT1(item.Term)) 
+                            if (!string.IsNullOrEmpty(MdtMap.GetT2(item.Term)))
+                                item.Maturitydate = MdtMap.GetT2(item.Term);
+                    }
+                    dxYieldcurvePropertys.Add(item);
+                }
+            }
+            return dxYieldcurvePropertys;
+        }
+
+        private void GetTDate1(string pair)
+        {
+            string[] t = new string[3] { "0WD", "1WD", "2WD" };
+            FuncIn fn = new FuncIn();
+            fn.Type = "2";
+            fn.Underlying = pair;
+            fn.CalcDate = baseDate;
+            fn.Tenors = t.ToList();
+            List<FuncOut> lst = ICalender.CalcDate(fn);
+
+            foreach (FuncOut item in lst)
+            {
+                if (item.Maturity != null)
+                {
+                    switch (item.Tenor)
+                    {
+                        case "0WD":
+                            sdateconvMap.Add("T+0", item.Maturity);
+                            break;
+                        case "1WD":
+                            sdateconvMap.Add("T+1", item.Maturity);
+                            break;
+                        case "2WD":
+                            sdateconvMap.Add("T+2", item.Maturity);
+                            break;
+                    }
+                }
+
+            }
+        }
+        private void GetTDate2(string tenor, string T,string pair)
+        {
+            string[] t = new string[1] { "1WD" };
+            FuncIn fn = new FuncIn();
+            fn.Type = "2";
+            fn.Underlying = pair;
+            fn.CalcDate = sdateconvMap.GetT2(T);
+            fn.Tenors = t.ToList();
+            List<FuncOut> lst = ICalender.CalcDate(fn);
+
+            foreach (FuncOut item in lst)
+            {
+                if(!MdtMap.ContainsT1(tenor))
+                    MdtMap.Add(tenor, FormartDate(item.Maturity));
+                else
+                {
+                    MdtMap.RemoveByT1(tenor);
+                    MdtMap.Add(tenor, FormartDate(item.Maturity));
+                }
+            }
+        }
+
+        private string FormartDate(string Maturity)
+        {
+            string maturity = "";
+            if (!string.IsNullOrEmpty(Maturity))
+                maturity = string.Format("{0}/{1}/{2}", Maturity.Substring(0, 4), Maturity.Substring(4, 2), Maturity.Substring(6, 2));
+            
+            return maturity;
+        }
+
+        public DxYieldcurveProperty GetYieldCurves(string curvesShortname)
+        {
+            DxYieldcurveProperty dxYieldcurve = null;
+            if (dicYieldcurve.ContainsKey(curvesShortname))
+            {
+                dxYieldcurve = dicYieldcurve[curvesShortname];
+            }
+            else
+            {
+                Condition c = new Condition();
+                
+                c.TableName = typeof(DxYieldcurveProperty).Name;
+                c.AndCondition("CurvesShortname", curvesShortname);
+                AtsMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
+
+                if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
+                {
+                    foreach (var item in msg.Body)
+                    {
+                        if (!string.IsNullOrEmpty(item.CurvesShortname) && !dicYieldcurve.ContainsKey(item.CurvesShortname))
+                        {
+                            dicYieldcurve.Add(item.CurvesShortname, item);
+                            dxYieldcurve = item;
+                        }
+                    }
+                }
+            }
+
+            return dxYieldcurve;
+        }
+        public List<DxYieldcurveCurvedata> GetCurvedatas(string curvesShortname)
+        {
+            return GetDicCurvedata(curvesShortname);
+        }
+
+        public void Clear()
+        {
+        }
+
+        public List<YieldCurveOut> GetCurveData(DxYieldcurveProperty curves, List<DxYieldcurveCurvedata> list, int[] inputDates)
+        {
+            List<YieldCurveOut> dates = new List<YieldCurveOut>();
+
+            YieldCurveRequest req = new YieldCurveRequest();
+            req.SHORTNAME = curves.CurvesShortname.Replace("+","%2B");
+            req.CALCDATE = DateTimeEx.ServerTime.ToString("yyyyMMdd");
+            req.INTERPOLATIONMETHOD = curves.Interpolationmethod;
+            req.DAYCOUNT = curves.Daycount;
+            req.CURVESIDE = fieldMap.ContainsT2(curves.Curveside)?fieldMap.GetT1(curves.Curveside):curves.Curveside;
+            req.UNDERLYING = curves.Currencies;
+            req.SPREAD = curves.Spread;
+            req.DISCOUNTFACTORFORM = curves.Discountfactorform;
+            req.EMC = curves.Emc;
+            req.DMC = curves.Dmc;
+            req.DATALIST = new List<CurveData>();
+
+            foreach (DxYieldcurveCurvedata c in list)
+            {
+                CurveData curveData = new CurveData();
+                curveData.CURVETYPE = c.Curvetype;
+                curveData.SHORTNAME = c.DatakeysShortname;
+                curveData.SPREAD = c.Spread;
+                curveData.MATURITY = c.Maturitydate.Replace("/", "").Replace("-", "");
+                if (c.StartDatecov.Contains("+"))
+                    curveData.STARTDATECONVENTION = c.StartDatecov.Replace("+", "%2B");
+                else
+                    curveData.STARTDATECONVENTION = c.StartDatecov;
+                switch (c.Curvetype)
+                {
+                    case "3":
+                        curveData.TENOR = string.Format("{0}{1}", MonthMap.GetT2(curveData.MATURITY.Substring(4, 2)),curveData.MATURITY.Substring(0, 4));
+                        break;
+                    case "7":
+                        curveData.TENOR = curveData.MATURITY;
+                        break;
+                    default:
+                        curveData.TENOR = c.Term;
+                        break;
+                }
+
+
+                req.DATALIST.Add(curveData);
+            }
+            req.SOLVERLIST = new List<CurveData>();
+            foreach (int date in inputDates)
+            {
+                CurveData solverData = new CurveData();
+                solverData.MATURITY = date+"";
+                req.SOLVERLIST.Add(solverData);
+            }
+
+            AtsMsg<List<YieldCurveReply>> msg1 = IPsSvrDALServer.RequestYieldCurve(req);
+
+            if (msg1 != null && msg1.Body != null)
+            {
+                foreach (YieldCurveReply item in msg1.Body)
+                {
+                    YieldCurveOut yield = new YieldCurveOut();
+                    yield.Maturity = item.MATURITY;
+                    yield.ZeroRate = Convert(item.ZERORATE);
+                    yield.ForwardRate = Convert(item.FWDRATE);
+                    yield.DiscountFactor = Convert(item.Dfrate);
+                    dates.Add(yield);
+                }
+            }
+
+            return dates;
+        }
+
+        private double Convert(decimal? source)
+        {
+            double result = 0;
+            if (!double.TryParse(source + "", out result))
+            {
+                result = 0;
+            }
+            return result;
+        }
+
+        public void UnLoad()
+        {
+            Clear();
+        }
+
+        
+    }
+}

@@ -1,0 +1,86 @@
+using Brivalin.Common;
+using Ats.DAL.Interface.Pricing;
+using Ats.Foundation.Message;
+using Ats.Model.DX;
+using System;
+using System.Collections.Generic;
+
+namespace Brivalin.DX.Common.Option.SwapCurve
+{
+    /// <summary>
+    /// TrSwapCurveImpl
+    /// </summary>
+    public class TrSwapCurveImpl : BaseSwapCurve
+    {
+        /// <summary>
+        /// IPsSvrDALServer
+        /// </summary>
+        public IPsSvrDALServer IPsSvrDalServer { get; set; }
+
+        /// <summary>
+        /// GetData
+        /// </summary>
+        /// <param name="swapcurve"></param>
+        /// <param name="inputs"></param>
+        /// <param name="maturitys"></param>
+        /// <returns></returns>
+        public override List<SwapDataOut> GetData(DxSwapcurve swapcurve, List<SwapDataIn> inputs, string[] maturitys)
+        {
+            Ats.Model.DX.PeSvr.SwapCurveRequest req = new Ats.Model.DX.PeSvr.SwapCurveRequest();
+            req.CALCDATE = DateTimeEx.ServerTime.ToString("yyyyMMdd");
+            req.SHORTNAME = swapcurve.Shortname;
+            req.CURVESIDE = swapcurve.Curveside;
+            req.INTERPOLATIONMETHOD = swapcurve.Interpolationmethod;
+            req.DATASOURCE = swapcurve.Datasource;
+            req.TYPE = swapcurve.Type;
+            req.UNDERLYING = swapcurve.Pair;
+
+            if (inputs != null && inputs.Count > 0)
+            {
+                req.DATALIST = new List<Ats.Model.DX.PeSvr.CurveData>();
+                foreach (var m in inputs)
+                {
+                    var c = new Ats.Model.DX.PeSvr.CurveData();
+                    c.TENOR = m.Tenor;
+                    c.BID = m.Bid;
+                    c.ASK = m.Ask;
+                    req.DATALIST.Add(c);
+                }
+            }
+
+            if (maturitys.Length > 0)
+            {
+                req.SOLVERLIST = new List<Ats.Model.DX.PeSvr.CurveData>();
+                foreach (var maturity in maturitys)
+                {
+                    var c = new Ats.Model.DX.PeSvr.CurveData();
+                    c.MATURITY = maturity;
+                    req.SOLVERLIST.Add(c);
+                }
+            }
+
+            bool isBid = IsBid(swapcurve.Curveside);
+
+            var resp = IPsSvrDalServer.RequestSwapCurve(req);
+            List<SwapDataOut> outs = new List<SwapDataOut>();
+            if (resp.Body != null)
+            {
+                foreach (var m in resp.Body)
+                {
+                    var out1 = new SwapDataOut();
+                    out1.Maturity = m.MATURITY;
+                    if (isBid)
+                    {
+                        out1.Points = m.BID.HasValue ? m.BID.Value : 0;
+                    }
+                    else
+                    {
+                        out1.Points = m.ASK.HasValue ? m.ASK.Value : 0;
+                    }
+                    outs.Add(out1);
+                }
+            }
+            return outs;
+        }
+    }
+}
