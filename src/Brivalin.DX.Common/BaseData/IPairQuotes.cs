@@ -1,4 +1,4 @@
-using Ats.Model.YuKon;
+using Galvefen.Model.YuKon;
 
 namespace Brivalin.DX.Common.BaseData
 {

@@ -1,6 +1,6 @@
-using Ats.DAL.Interface.YuKon.StaticData;
-using Ats.Foundation.Condition;
-using Ats.Model.YuKon;
+using Galvefen.DAL.Interface.YuKon.StaticData;
+using Galvefen.Foundation.Condition;
+using Galvefen.Model.YuKon;
 using Brivalin.Common;
 using Brivalin.Common.Core;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
-using Ats.DAL.Interface.DX;
-using Ats.Foundation.Condition;
-using Ats.Model.DX;
+using Galvefen.DAL.Interface.DX;
+using Galvefen.Foundation.Condition;
+using Galvefen.Model.DX;
 using Brivalin.Common;
 using Brivalin.Common.Core;
 using System.Collections.Generic;

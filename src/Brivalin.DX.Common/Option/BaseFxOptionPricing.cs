@@ -6,15 +6,15 @@ using Brivalin.DX.Common.Option.FloatingRates;
 using Brivalin.DX.Common.Option.HisVolCurve;
 using Brivalin.DX.Common.Option.VolSurface;
 using Brivalin.Common.Price;
-using Ats.DAL.Interface.DataManager.StaticData;
-using Ats.DAL.Interface.DX;
-using Ats.DAL.Interface.Pricing;
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Condition;
-using Ats.Foundation.Message;
-using Ats.Foundation.Utils;
-using Ats.Model.DataManager.StaticData;
-using Ats.Model.DX;
+using Galvefen.DAL.Interface.DataManager.StaticData;
+using Galvefen.DAL.Interface.DX;
+using Galvefen.DAL.Interface.Pricing;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Condition;
+using Galvefen.Foundation.Message;
+using Galvefen.Foundation.Utils;
+using Galvefen.Model.DataManager.StaticData;
+using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,8 +45,8 @@ namespace Brivalin.DX.Common.Option
                 return;
             this.reLoad = false;
             this.Clear();
-            List<Ats.Model.DX.FxoPair> allPairs = this.IFxoPair.GetAllPairs();
-            foreach (Ats.Model.DX.FxoPair fxoPair in allPairs)
+            List<Galvefen.Model.DX.FxoPair> allPairs = this.IFxoPair.GetAllPairs();
+            foreach (Galvefen.Model.DX.FxoPair fxoPair in allPairs)
             {
                 if (fxoPair != null && !string.IsNullOrEmpty(fxoPair.Pair) && !string.IsNullOrEmpty(fxoPair.Volatilitycurve))
                     this.dicPair2Surface.Add(fxoPair.Pair, fxoPair.Volatilitycurve);
@@ -180,7 +180,7 @@ namespace Brivalin.DX.Common.Option
             double Delta = double.NaN;
             if (string.IsNullOrEmpty(tenorType) || string.IsNullOrEmpty(displayType) || string.IsNullOrEmpty(callPutFlag))
             {
-                Ats.Foundation.Utils.Logger.LoggerManager.Instance().GetRootLogger().Warn($"tenorType or displayType or callPutFlag is null");
+                Galvefen.Foundation.Utils.Logger.LoggerManager.Instance().GetRootLogger().Warn($"tenorType or displayType or callPutFlag is null");
                 return Delta;
             }
 

@@ -1,11 +1,11 @@
 using Brivalin.Common;
 using Brivalin.Common.Core;
-using Ats.DAL.Interface.DataManager.StaticData;
-using Ats.DAL.Interface.DX;
-using Ats.Foundation.Condition;
-using Ats.Foundation.Message;
-using Ats.Model.DataManager.StaticData;
-using Ats.Model.DX;
+using Galvefen.DAL.Interface.DataManager.StaticData;
+using Galvefen.DAL.Interface.DX;
+using Galvefen.Foundation.Condition;
+using Galvefen.Foundation.Message;
+using Galvefen.Model.DataManager.StaticData;
+using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace Brivalin.DX.Common.Option
 {
     public class FxoPair : IBaseData, IFxoPair
     {
-        private Dictionary<string, Ats.Model.DX.FxoPair> dicPair = new Dictionary<string, Ats.Model.DX.FxoPair>();
+        private Dictionary<string, Galvefen.Model.DX.FxoPair> dicPair = new Dictionary<string, Galvefen.Model.DX.FxoPair>();
 
         private Dictionary<string, FxoRefMkt> dicRefMkt = new Dictionary<string, FxoRefMkt>();
 
@@ -28,13 +28,13 @@ namespace Brivalin.DX.Common.Option
             {
                 Condition cond = new Condition();
                 cond.TableName = "FxoPair";
-                AtsMsg<List<Ats.Model.DX.FxoPair>> msg = IYukonFxoPairDALServer.Select(cond);
+                GalvefenMsg<List<Galvefen.Model.DX.FxoPair>> msg = IYukonFxoPairDALServer.Select(cond);
                 if (WebServicesHelper.CheckResult(msg.Header, false))
                 {
-                    List<Ats.Model.DX.FxoPair> list = msg.Body;
+                    List<Galvefen.Model.DX.FxoPair> list = msg.Body;
                     if (list != null)
                     {
-                        foreach (Ats.Model.DX.FxoPair po in list)
+                        foreach (Galvefen.Model.DX.FxoPair po in list)
                         {
                             if (!dicPair.ContainsKey(po.Pair))
                             {
@@ -49,7 +49,7 @@ namespace Brivalin.DX.Common.Option
                 }
                 cond = new Condition();
                 cond.TableName = "FxoRefMkt";
-                AtsMsg<List<FxoRefMkt>> msg2 = IYukonFxoRefMktDALServer.Select(cond);
+                GalvefenMsg<List<FxoRefMkt>> msg2 = IYukonFxoRefMktDALServer.Select(cond);
                 if (WebServicesHelper.CheckResult(msg2.Header, false))
                 {
                     List<FxoRefMkt> list = msg2.Body;
@@ -104,14 +104,14 @@ namespace Brivalin.DX.Common.Option
             return po;
         }
 
-        public List<Ats.Model.DX.FxoPair> GetAllPairs()
+        public List<Galvefen.Model.DX.FxoPair> GetAllPairs()
         {
             return dicPair.Values.ToList();
         }
 
-        public Ats.Model.DX.FxoPair GetPair(string pair)
+        public Galvefen.Model.DX.FxoPair GetPair(string pair)
         {
-            Ats.Model.DX.FxoPair po = null;
+            Galvefen.Model.DX.FxoPair po = null;
             if (!string.IsNullOrEmpty(pair) && dicPair.ContainsKey(pair))
                 po = dicPair[pair];
             return po;

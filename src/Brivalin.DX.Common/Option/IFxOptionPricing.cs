@@ -1,6 +1,6 @@
-using Ats.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
 using System.Collections.Generic;
-using Ats.Model.YuKon;
+using Galvefen.Model.YuKon;
 
 namespace Brivalin.DX.Common.Option
 {

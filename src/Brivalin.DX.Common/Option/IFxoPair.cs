@@ -1,6 +1,6 @@
-using Ats.Foundation.Message;
-using Ats.Model.DataManager.StaticData;
-using Ats.Model.DX;
+using Galvefen.Foundation.Message;
+using Galvefen.Model.DataManager.StaticData;
+using Galvefen.Model.DX;
 using Brivalin.Common;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 using System;
-using Ats.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
 
 namespace Brivalin.DX.Common.Option
 {

@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivalin.Common;
-using Ats.DAL.Interface;
-using Ats.Foundation.Common.FxOptionPricing;
-using Ats.Foundation.Common.FxOptionPricing.BasicAlgorithm;
-using Ats.Foundation.Common.FxOptionPricing.Engine;
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Common.HisVolatility;
-using Ats.Foundation.Message;
-using Ats.Foundation.Utils;
-using Ats.Foundation.Utils.Logger;
-using Ats.Model.DX;
-using Ats.Model.YuKon;
+using Galvefen.DAL.Interface;
+using Galvefen.Foundation.Common.FxOptionPricing;
+using Galvefen.Foundation.Common.FxOptionPricing.BasicAlgorithm;
+using Galvefen.Foundation.Common.FxOptionPricing.Engine;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Common.HisVolatility;
+using Galvefen.Foundation.Message;
+using Galvefen.Foundation.Utils;
+using Galvefen.Foundation.Utils.Logger;
+using Galvefen.Model.DX;
+using Galvefen.Model.YuKon;
 
 namespace Brivalin.DX.Common.Option
 {

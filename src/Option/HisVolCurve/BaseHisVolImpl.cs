@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brivalin.Common.Core;
-using Ats.DAL.Interface.YuKon.StaticData;
-using Ats.DAL.Interface.DX;
+using Galvefen.DAL.Interface.YuKon.StaticData;
+using Galvefen.DAL.Interface.DX;
 using Brivalin.Common.Data;
-using Ats.Model.YuKon;
-using Ats.Model.DX;
-using Ats.Model.Common;
+using Galvefen.Model.YuKon;
+using Galvefen.Model.DX;
+using Galvefen.Model.Common;
 using Brivalin.Common;
-using Ats.Foundation.Condition;
-using Ats.Foundation.Message;
-using Ats.Foundation.Common.HisVolatility;
-using Ats.Foundation.Utils;
+using Galvefen.Foundation.Condition;
+using Galvefen.Foundation.Message;
+using Galvefen.Foundation.Common.HisVolatility;
+using Galvefen.Foundation.Utils;
 
 namespace Brivalin.DX.Common.Option.HisVolCurve
 {
@@ -68,7 +68,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
 
             Condition futuredataCondition = new Condition() { TableName = "Futuresdata" };
 
-            AtsMsg<List<Futuresdata>> rf = FuturesdataDALServer.Select(futuredataCondition);
+            GalvefenMsg<List<Futuresdata>> rf = FuturesdataDALServer.Select(futuredataCondition);
             if (WebServicesHelper.CheckResult(rf.Header, false) && rf.Body != null)
             {
                 foreach (Futuresdata item in rf.Body)
@@ -82,7 +82,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
             }
 
             Condition histvolCondition = new Condition() { TableName = "Historicalvolsetting" };
-            AtsMsg<List<Historicalvolsetting>> rhv = HistoricalvolsettingDALServer.Select(histvolCondition);
+            GalvefenMsg<List<Historicalvolsetting>> rhv = HistoricalvolsettingDALServer.Select(histvolCondition);
             if (WebServicesHelper.CheckResult(rhv.Header, false) && rhv.Body != null)
             {
                 foreach (Historicalvolsetting item in rhv.Body)
@@ -131,7 +131,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
             {
                 if (!Check(arg))
                     return null;
-                LogHelper.Info("HisVolImpl BatchHisVol arg:" + Ats.Foundation.Message.MsgHelper.Serializer(arg));
+                LogHelper.Info("HisVolImpl BatchHisVol arg:" + Galvefen.Foundation.Message.MsgHelper.Serializer(arg));
                 hisVolResult = hisVolEngine.CalHisVol(arg);
             }
             catch (Exception ex)
@@ -139,7 +139,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
                 LogHelper.Error(ex);
             }
 
-            LogHelper.Info("HisVolImpl BatchHisVol result:" + Ats.Foundation.Message.MsgHelper.Serializer(arg));
+            LogHelper.Info("HisVolImpl BatchHisVol result:" + Galvefen.Foundation.Message.MsgHelper.Serializer(arg));
             return hisVolResult;
         }
 
@@ -307,7 +307,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
             Condition condition = new Condition() { TableName = "Futureshistdata" };
             condition.AndCondition("FuturescodeShortname", futuresCodeShortname, ConditionOperator.EqualTo);
 
-            AtsMsg<List<Futureshistdata>> rhv = FutureshistdataDALServer.Select(condition);
+            GalvefenMsg<List<Futureshistdata>> rhv = FutureshistdataDALServer.Select(condition);
             if (WebServicesHelper.CheckResult(rhv.Header, false) && rhv.Body != null)
             {
                 if (dicHisData.ContainsKey(futuresCodeShortname)) dicHisData.Clear();

@@ -1,4 +1,4 @@
-using Ats.Model.YuKon;
+using Galvefen.Model.YuKon;
 using System.Collections.Generic;
 
 namespace Brivalin.DX.Common.Option.FloatingRates

@@ -1,4 +1,4 @@
-using Ats.Foundation.Common.HisVolatility;
+using Galvefen.Foundation.Common.HisVolatility;
 using Brivalin.Common;
 
 namespace Brivalin.DX.Common.Option.HisVolCurve

@@ -1,4 +1,4 @@
-using Ats.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;

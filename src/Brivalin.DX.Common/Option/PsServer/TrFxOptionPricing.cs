@@ -1,5 +1,5 @@
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Message;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Message;
 using System;
 using System.Collections.Generic;
 using System.Linq;

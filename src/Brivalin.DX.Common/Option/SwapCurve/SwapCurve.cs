@@ -1,4 +1,4 @@
-using Ats.Model.DX;
+using Galvefen.Model.DX;
 using System.Collections.Generic;
 
 namespace Brivalin.DX.Common.Option.SwapCurve

@@ -1,7 +1,7 @@
-using Ats.Model.DX;
+using Galvefen.Model.DX;
 using System.Collections.Generic;
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Utils;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Utils;
 using Brivalin.DX.Common.Option.Func;
 
 namespace Brivalin.DX.Common.Option.VolSurface

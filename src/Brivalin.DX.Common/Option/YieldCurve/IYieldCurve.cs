@@ -1,4 +1,4 @@
-using Ats.Model.DX;
+using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
 

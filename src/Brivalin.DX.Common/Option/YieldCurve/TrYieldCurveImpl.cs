@@ -2,16 +2,16 @@ using Brivalin.Common;
 using Brivalin.Common.Core;
 using Brivalin.Common.Data;
 using Brivalin.DX.Common.Option.Func;
-using Ats.DAL.Interface;
-using Ats.DAL.Interface.DX;
-using Ats.DAL.Interface.Pricing;
-using Ats.Foundation.Condition;
-using Ats.Foundation.Message;
-using Ats.Foundation.Utils;
-using Ats.Model;
-using Ats.Model.Common;
-using Ats.Model.DX;
-using Ats.Model.DX.PeSvr;
+using Galvefen.DAL.Interface;
+using Galvefen.DAL.Interface.DX;
+using Galvefen.DAL.Interface.Pricing;
+using Galvefen.Foundation.Condition;
+using Galvefen.Foundation.Message;
+using Galvefen.Foundation.Utils;
+using Galvefen.Model;
+using Galvefen.Model.Common;
+using Galvefen.Model.DX;
+using Galvefen.Model.DX.PeSvr;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,7 +82,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                     {
                         Condition c = new Condition();
                         c.TableName = typeof(DxYieldcurveProperty).Name;
-                        AtsMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
+                        GalvefenMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
 
                         if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
                         {
@@ -97,7 +97,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                         Condition c1 = new Condition();
                         c1.TableName = typeof(DxYieldcurveDatavalues).Name;
                         c1.AndCondition("Location", "PINGO");
-                        AtsMsg<List<DxYieldcurveDatavalues>> msg1 = IDxYieldcurveDatavaluesDALServer.Select(c1);
+                        GalvefenMsg<List<DxYieldcurveDatavalues>> msg1 = IDxYieldcurveDatavaluesDALServer.Select(c1);
 
                         if (WebServicesHelper.CheckResult(msg1.Header, false) && msg1.Body != null)
                         {
@@ -181,7 +181,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
             c.TableName = typeof(DxYieldcurveCurvedata).Name;
             c.AndCondition("CurvesShortname", curvesShortname);
-            AtsMsg<List<DxYieldcurveCurvedata>> msg = IDxYieldcurveCurvedataDALServer.Select(c);
+            GalvefenMsg<List<DxYieldcurveCurvedata>> msg = IDxYieldcurveCurvedataDALServer.Select(c);
 
             if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null && msg.Body.Count>0)
             {
@@ -290,7 +290,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                 
                 c.TableName = typeof(DxYieldcurveProperty).Name;
                 c.AndCondition("CurvesShortname", curvesShortname);
-                AtsMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
+                GalvefenMsg<List<DxYieldcurveProperty>> msg = IDxYieldcurvePropertyDALServer.Select(c);
 
                 if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
                 {
@@ -368,7 +368,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                 req.SOLVERLIST.Add(solverData);
             }
 
-            AtsMsg<List<YieldCurveReply>> msg1 = IPsSvrDALServer.RequestYieldCurve(req);
+            GalvefenMsg<List<YieldCurveReply>> msg1 = IPsSvrDALServer.RequestYieldCurve(req);
 
             if (msg1 != null && msg1.Body != null)
             {

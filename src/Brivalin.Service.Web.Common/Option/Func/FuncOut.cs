@@ -1,5 +1,5 @@
 using Brivalin.Common;
-using Ats.Foundation.Utils;
+using Galvefen.Foundation.Utils;
 using System;
 
 namespace Brivalin.DX.Common.Option.Func

@@ -1,4 +1,4 @@
-using Ats.Foundation.Utils;
+using Galvefen.Foundation.Utils;
 using Brivalin.Common;
 using System;
 using System.Collections.Generic;

@@ -2,8 +2,8 @@
 
 using Brivalin.Common;
 using Brivalin.Common.Calender;
-using Ats.Foundation.Utils;
-using Ats.Model.DX;
+using Galvefen.Foundation.Utils;
+using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using Brivalin.Common;
-using Ats.DAL.Interface.Pricing;
-using Ats.Foundation.Message;
-using Ats.Model.DX;
+using Galvefen.DAL.Interface.Pricing;
+using Galvefen.Foundation.Message;
+using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
 
@@ -26,7 +26,7 @@ namespace Brivalin.DX.Common.Option.SwapCurve
         /// <returns></returns>
         public override List<SwapDataOut> GetData(DxSwapcurve swapcurve, List<SwapDataIn> inputs, string[] maturitys)
         {
-            Ats.Model.DX.PeSvr.SwapCurveRequest req = new Ats.Model.DX.PeSvr.SwapCurveRequest();
+            Galvefen.Model.DX.PeSvr.SwapCurveRequest req = new Galvefen.Model.DX.PeSvr.SwapCurveRequest();
             req.CALCDATE = DateTimeEx.ServerTime.ToString("yyyyMMdd");
             req.SHORTNAME = swapcurve.Shortname;
             req.CURVESIDE = swapcurve.Curveside;
@@ -37,10 +37,10 @@ namespace Brivalin.DX.Common.Option.SwapCurve
 
             if (inputs != null && inputs.Count > 0)
             {
-                req.DATALIST = new List<Ats.Model.DX.PeSvr.CurveData>();
+                req.DATALIST = new List<Galvefen.Model.DX.PeSvr.CurveData>();
                 foreach (var m in inputs)
                 {
-                    var c = new Ats.Model.DX.PeSvr.CurveData();
+                    var c = new Galvefen.Model.DX.PeSvr.CurveData();
                     c.TENOR = m.Tenor;
                     c.BID = m.Bid;
                     c.ASK = m.Ask;
@@ -50,10 +50,10 @@ namespace Brivalin.DX.Common.Option.SwapCurve
 
             if (maturitys.Length > 0)
             {
-                req.SOLVERLIST = new List<Ats.Model.DX.PeSvr.CurveData>();
+                req.SOLVERLIST = new List<Galvefen.Model.DX.PeSvr.CurveData>();
                 foreach (var maturity in maturitys)
                 {
-                    var c = new Ats.Model.DX.PeSvr.CurveData();
+                    var c = new Galvefen.Model.DX.PeSvr.CurveData();
                     c.MATURITY = maturity;
                     req.SOLVERLIST.Add(c);
                 }

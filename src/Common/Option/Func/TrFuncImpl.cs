@@ -1,5 +1,5 @@
 using Brivalin.Common;
-using Ats.DAL.Interface.Pricing;
+using Galvefen.DAL.Interface.Pricing;
 using System;
 using System.Collections.Generic;
 
@@ -25,7 +25,7 @@ namespace Brivalin.DX.Common.Option.Func
         {
             List<FuncOut> lstOut = new List<FuncOut>();
 
-            Ats.Model.DX.PeSvr.FuncRequest req = new Ats.Model.DX.PeSvr.FuncRequest();
+            Galvefen.Model.DX.PeSvr.FuncRequest req = new Galvefen.Model.DX.PeSvr.FuncRequest();
             req.TYPE = funcIn.Type;
 
             if (string.IsNullOrEmpty(funcIn.CalcDate))
@@ -37,10 +37,10 @@ namespace Brivalin.DX.Common.Option.Func
             req.UNDERLYING = funcIn.Underlying;
             req.DMC = funcIn.Dmc;
             req.EMC = funcIn.Emc;
-            req.TENORLIST = new List<Ats.Model.DX.PeSvr.FuncReply>();
+            req.TENORLIST = new List<Galvefen.Model.DX.PeSvr.FuncReply>();
             foreach (var tenor in funcIn.Tenors)
             {
-                var item = new Ats.Model.DX.PeSvr.FuncReply();
+                var item = new Galvefen.Model.DX.PeSvr.FuncReply();
                 item.TENOR = tenor;
                 req.TENORLIST.Add(item);
             }

@@ -1,5 +1,5 @@
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Message;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Message;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -131,7 +131,7 @@ namespace Brivalin.DX.Common.Option {
             }
             trParam.REQUESTDATALIST.Add(r);
 
-            AtsMsg<TRFXOResult> trResult = ICasSvrDALServer.RequestPricing(trParam);
+            GalvefenMsg<TRFXOResult> trResult = ICasSvrDALServer.RequestPricing(trParam);
 
             FXOResult fxoResult = new FXOResult();
 

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Brivalin.DX.Common.Option.Func;
-using Ats.DAL.Interface.Pricing;
-using Ats.Foundation.Common.FxOptionPricing.Model;
-using Ats.Foundation.Message;
-using Ats.Foundation.Utils;
-using Ats.Model.DataManager.StaticData;
-using Ats.Model.DX;
-using Ats.Model.DX.PeSvr;
+using Galvefen.DAL.Interface.Pricing;
+using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Message;
+using Galvefen.Foundation.Utils;
+using Galvefen.Model.DataManager.StaticData;
+using Galvefen.Model.DX;
+using Galvefen.Model.DX.PeSvr;
 using Brivalin.Common;
 
 namespace Brivalin.DX.Common.Option.VolSurface
@@ -184,7 +184,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
             }
 
             #endregion
-            AtsMsg<List<VolSurfReply>> responseObj = IPsSvrDALServer.RequestVolSurface(svrRequest);
+            GalvefenMsg<List<VolSurfReply>> responseObj = IPsSvrDALServer.RequestVolSurface(svrRequest);
             if (responseObj != null && responseObj.Body != null)
             {
                 bDate = int.Parse(svrRequest.CALCDATE);
