@@ -82,6 +82,11 @@ namespace Brivalin.DX.Common.Option
         /// <param name="fxoParam">相关的参数</param>
         /// <returns></returns>
         public abstract FXOResult CalcPrice(FXOParam fxoParam);
+        public abstract FxGreeks CalAll(FxArguments args);
+        public abstract List<FxGreeks> CalAll(List<FxArguments> args);
+        public abstract void CalStrikePriceByPremium(FxArguments args);
+        public abstract double CalStrikePriceByPremiumAndVol(FxArguments args);
+        public abstract double CalImpliedVolatility(FxArguments args);
         /// <summary>
         /// 将参数类型转换为PayoffPo的参数类型
         /// </summary>

@@ -12,7 +12,7 @@ namespace Brivalin.DX.Common.Option
         void Clear();
         List<string> GetPairs();
         FxoRefMkt GetRefMktByPair(string pair);
-        List<FxoPair> GetAllPairs();
-        FxoPair GetPair(string pair);
+        List<Galvefen.Model.DX.FxoPair> GetAllPairs();
+        Galvefen.Model.DX.FxoPair GetPair(string pair);
     }
 }

@@ -227,7 +227,7 @@ namespace Brivalin.DX.Common.Option
                 {
                     if (args.QuantoCurrency.Equals(curve.Currencies))
                     {
-                        args.rq = GetInterestRate(curve.CurrenciesShortname, args.TradeDate, args.ExpiryDate);
+                        args.rq = GetInterestRate(curve.CurvesShortname, args.TradeDate, args.ExpiryDate);
                         break;
                     }
                 }

@@ -6,7 +6,7 @@ using System.Text;
 
 namespace Brivalin.DX.Common.Option
 {
-    public class McpFxOptionPricing : BaseFxOptionPricing
+    public class McpFxOptionPricing : FxOptionPricing
     {
         public override List<FXOResult> CalcPrice(List<FXOParam> fxoParams)
         {

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace Brivalin.DX.Common.Option
 {
-    public class TrFxOptionPricing : BaseFxOptionPricing
+    public class TrFxOptionPricing : FxOptionPricing
     {
 
         public override List<FXOResult> CalcPrice(List<FXOParam> fxoParams)

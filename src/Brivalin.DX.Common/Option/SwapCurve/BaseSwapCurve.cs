@@ -1,6 +1,8 @@
+using Brivalin.Common;
 using Brivalin.Common.Core;
 using Brivalin.DX.Common.BaseData;
 using Galvefen.DAL.Interface.DX;
+using Galvefen.Foundation.Condition;
 using Galvefen.Foundation.Utils;
 using System;
 using System.Collections.Generic;
@@ -85,6 +87,18 @@ namespace Brivalin.DX.Common.Option.SwapCurve
 
         public void Load()
         {
+            var msg = IDxSwapcurveDALServer.Select(new Condition() { TableName = "DxSwapcurve" });
+            if (WebServicesHelper.CheckResult(msg.Header, false) && msg.Body != null)
+                foreach (var po in msg.Body)
+                    dicCurve[po.Shortname] = po;
+            var msg2 = IDxSwapmanualdataDALServer.Select(new Condition() { TableName = "DxSwapmanualdata" });
+            if (WebServicesHelper.CheckResult(msg2.Header, false) && msg2.Body != null)
+                foreach (var po in msg2.Body)
+                {
+                    if (!dicManualData.ContainsKey(po.Shortname))
+                        dicManualData.Add(po.Shortname, new Dictionary<string, Galvefen.Model.DX.DxSwapmanualdata>());
+                    dicManualData[po.Shortname][po.MaturityShortname] = po;
+                }
         }
 
         public void UnLoad()

@@ -312,6 +312,42 @@ namespace Brivalin.DX.Common.Option.YieldCurve
             return GetDicCurvedata(curvesShortname);
         }
 
+        public bool InitCurves(DxYieldcurveProperty curves, List<DxYieldcurveCurvedata> list)
+        {
+            if (curves == null || list == null || list.Count == 0) return false;
+            dicYieldcurve[curves.CurvesShortname] = curves;
+            dicCurvedata[curves.CurvesShortname] = list;
+            return true;
+        }
+
+        public bool CreateCurve(DxYieldcurveProperty curves, int[] dates, double[] datas)
+        {
+            return InitCurves(curves, dates.Zip(datas, (d, r) => new DxYieldcurveCurvedata { CurvesShortname = curves.CurvesShortname,
+                Term = d + "", Maturitydate = d + "", StartDatecov = startdate, Bid = (decimal)r, Ask = (decimal)r, Mid = (decimal)r }).ToList());
+        }
+
+        public double[] GetZeroRates(string curveShortName, int[] inputDates)
+        {
+            return CurveOut(curveShortName, inputDates).Select(o => o.ZeroRate).ToArray();
+        }
+
+        public double[] GetForwardRates(string curveShortName, int[] inputDates)
+        {
+            return CurveOut(curveShortName, inputDates).Select(o => o.ForwardRate).ToArray();
+        }
+
+        public double[] GetDiscountFactors(string curveShortName, int[] inputDates)
+        {
+            return CurveOut(curveShortName, inputDates).Select(o => o.DiscountFactor).ToArray();
+        }
+
+        private List<YieldCurveOut> CurveOut(string curveShortName, int[] inputDates)
+        {
+            List<DxYieldcurveCurvedata> list;
+            if (!dicCurvedata.TryGetValue(curveShortName, out list)) list = GetCurvedatas(curveShortName);
+            return GetCurveData(GetYieldCurves(curveShortName), list, inputDates);
+        }
+
         public void Clear()
         {
         }

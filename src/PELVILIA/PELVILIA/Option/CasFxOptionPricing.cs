@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 
 namespace Brivalin.DX.Common.Option {
-    public class CasFxOptionPricing : BaseFxOptionPricing {
+    public class CasFxOptionPricing : FxOptionPricing {
         public override List<FXOResult> CalcPrice(List<FXOParam> fxoParams) {
             List<FXOResult> fxoResult = new List<FXOResult>();
             foreach (FXOParam fxoParam in fxoParams)

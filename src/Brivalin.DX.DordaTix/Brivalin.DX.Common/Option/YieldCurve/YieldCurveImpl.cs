@@ -81,6 +81,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         public DxYieldcurveProperty GetYieldCurves(string curvesShortname)
         {
             DxYieldcurveProperty curves = null;
+            dicCurveProperty.TryGetValue(curvesShortname, out curves);
             return curves;
         }
 
@@ -92,6 +93,11 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         public List<DxYieldcurveCurvedata> GetCurvedatas(string curvesShortname)
         {
             List<DxYieldcurveCurvedata> list = new List<DxYieldcurveCurvedata>();
+            if (dicCurveDatas.ContainsKey(curvesShortname)) return dicCurveDatas[curvesShortname];
+            Condition cond = new Condition() { TableName = "DxYieldcurveCurvedata" };
+            cond.AndCondition("CurvesShortname", curvesShortname);
+            GalvefenMsg<List<DxYieldcurveCurvedata>> resp = IYieldcurveCurvedataDALServer.Select(cond);
+            if (WebServicesHelper.CheckResult(resp.Header, false) && resp.Body != null) list = resp.Body;
             return list;
         }
         /// <summary>

@@ -14,7 +14,7 @@ using Brivalin.Common;
 
 namespace Brivalin.DX.Common.Option.VolSurface
 {
-    public class TrVolSurfaceImpl : BaseVolSurface
+    public class TrVolSurfaceImpl : VolSurfaceImpl
     {
         public IPsSvrDALServer IPsSvrDALServer { get; set; }
         private string baseDate = DateTimeEx.ServerTime.ToString("yyyyMMdd");

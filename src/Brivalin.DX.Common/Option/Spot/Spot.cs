@@ -1,0 +1,1 @@
+namespace Brivalin.DX.Common.Option.Spot { }

@@ -1,0 +1,53 @@
+using System;
+using Galvefen.Foundation.Common.FxOptionPricing.Math;
+
+namespace Galvefen.Foundation.Utils
+{
+    /// <summary>
+    /// Normal distribution, forward rate and delta-strike conventions (continuous rates, t in years).
+    /// </summary>
+    public static class MathExHelper
+    {
+        public static double CND(double x)
+        {
+            return NormalDist.Cdf(x);
+        }
+
+        /// <summary>
+        /// S * exp((rd - rf) * t), t = days between the dates / 365.
+        /// </summary>
+        public static double CalFwdRate(double S, double rd, double rf, string tradeDate, string expireDate)
+        {
+            return S * Math.Exp((rd - rf) * DateExHelper.Days2Year(tradeDate, expireDate));
+        }
+
+        /// <summary>
+        /// Strike of a spot delta phi * exp(-rf t) * N(phi * d1), d1 from the spot and rd - rf.
+        /// </summary>
+        public static double CalStrikeByDelta(int phi, double S, double delta, double rd, double rf, double V, double t)
+        {
+            double d1 = phi * NormalDist.Inverse(phi * delta * Math.Exp(rf * t));
+            return S * Math.Exp(-d1 * V * Math.Sqrt(t) + (rd - rf + V * V / 2) * t);
+        }
+
+        /// <summary>
+        /// Strike of the same spot delta, d1 from the forward rate.
+        /// </summary>
+        public static double CalStrikeByDelta(int phi, double fwdRate, double delta, double rf, double V, double t)
+        {
+            double d1 = phi * NormalDist.Inverse(phi * delta * Math.Exp(rf * t));
+            return fwdRate * Math.Exp(-d1 * V * Math.Sqrt(t) + V * V / 2 * t);
+        }
+
+        /// <summary>
+        /// Index of the last point not above value in an ascending axis (0 below the first point).
+        /// </summary>
+        public static int Match(double value, double[] array)
+        {
+            int i = 0;
+            while (i < array.Length - 1 && array[i + 1] <= value)
+                i++;
+            return i;
+        }
+    }
+}

@@ -1,8 +1,0 @@
-namespace Brivalin.Common { } namespace Brivalin.Common.Calender { } namespace Brivalin.Common.Core { } namespace Brivalin.Common.Data { } namespace Brivalin.Common.Price { }
-namespace Brivalin.DX.Common.Option.Spot { }
-namespace Galvefen.DAL.Interface { } namespace Galvefen.DAL.Interface.DX { } namespace Galvefen.DAL.Interface.DataManager.StaticData { } namespace Galvefen.DAL.Interface.DataManager.StaticData.FxOptionPricing { } namespace Galvefen.DAL.Interface.Pricing { } namespace Galvefen.DAL.Interface.YuKon.StaticData { }
-namespace Galvefen.Foundation.Common.FxOptionPricing { } namespace Galvefen.Foundation.Common.FxOptionPricing.BasicAlgorithm { } namespace Galvefen.Foundation.Common.FxOptionPricing.Engine { } namespace Galvefen.Foundation.Common.FxOptionPricing.Math { } namespace Galvefen.Foundation.Common.FxOptionPricing.Model { }
-namespace Galvefen.Foundation.Common.HisVolatility { } namespace Galvefen.Foundation.Common.IRCurve { } namespace Galvefen.Foundation.Common.Option.Option { } namespace Galvefen.Foundation.Common.Option.VolSurface { } namespace Galvefen.Foundation.Common.Swap { }
-namespace Galvefen.Foundation.Condition { } namespace Galvefen.Foundation.Message { } namespace Galvefen.Foundation.Utils { } namespace Galvefen.Foundation.Utils.Logger { }
-namespace Galvefen.Fundation.Common.IRO { } namespace Galvefen.Fundation.Common.Quant { } namespace Galvefen.Fundation.Common.SwapCurve { } namespace Galvefen.Fundation.Common { }
-namespace Galvefen.Model { } namespace Galvefen.Model.Common { } namespace Galvefen.Model.DX { } namespace Galvefen.Model.DX.PeSvr { } namespace Galvefen.Model.DataManager.StaticData { } namespace Galvefen.Model.Enum { } namespace Galvefen.Model.Pricing { } namespace Galvefen.Model.YuKon { }
