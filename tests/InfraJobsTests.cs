@@ -44,7 +44,7 @@ namespace Brivalin.DX.Common.Tests
         [InlineData("SN", "20250604")]
         [InlineData("5WD", "20250606")]  // five business days: next Friday
         [InlineData("3D", "20250602")]   // Mon 2 Jun, no roll
-        [InlineData("1D", "20250530")]   // Sat 31 May: following is June, so back to Fri 30 May
+        [InlineData("1D", "20250602")]   // Sat 31 May: day tenors roll following, into June
         public void CalendarTenorsFromAFriday(string tenor, string expected)
         {
             Assert.Equal(expected, new Calender().AdvanceDateSimple("USD", 20250530, tenor, 1).ToString("yyyyMMdd"));

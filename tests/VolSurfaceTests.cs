@@ -17,7 +17,8 @@ namespace Brivalin.DX.Common.Tests
 {
     /// <summary>
     /// USD/CNY surface, spot 7.09 / 7.11, flat curves CNY 2 % (rd) and USD 4 % (rf); per tenor ATM, RR25 0.5,
-    /// BF25 0.3, RR10 1.0, BF10 0.9 (vol %, bid / ask 0.1 around): 25-delta call = ATM + 0.55, put = ATM + 0.05.
+    /// BF25 0.3, RR10 1.0, BF10 0.9 (vol %, bid / ask 0.1 around): 25-delta call = ATM + 0.55, put = ATM + 0.05;
+    /// 10-delta call = ATM + 1.4, put = ATM + 0.4; ATM 6, 7, 8, 9 % at 1M, 3M, 6M, 1Y.
     /// </summary>
     public class VolSurfaceTests
     {
@@ -65,7 +66,7 @@ namespace Brivalin.DX.Common.Tests
             foreach (string t in new[] { "1M", "1Y", "5Y" })
                 store.Add("CurvesRates", new CurvesRates { CurvesShortname = "VS_CNY", Tenor = t, Zerorate = 2m }, new CurvesRates { CurvesShortname = "VS_USD", Tenor = t, Zerorate = 4m });
             store.Add("Pairquotes", new Pairquotes { Pair = Pair, Location = "PINGO", Quotetype = "R", Spotbid = 7.09m, Spotask = 7.11m });
-            FxoPair pairs = new FxoPair { IYukonFxoPairDALServer = store, IYukonFxoRefMktDALServer = store };
+            Brivalin.DX.Common.Option.FxoPair pairs = new Brivalin.DX.Common.Option.FxoPair { IYukonFxoPairDALServer = store, IYukonFxoRefMktDALServer = store };
             pairs.Load();
             FloatingRatesImpl rates = new FloatingRatesImpl { ICalender = new Calender(), IFloatingRatesDALServer = store };
             rates.Load();
@@ -104,7 +105,7 @@ namespace Brivalin.DX.Common.Tests
             // market: one row a quote, from Bid2 / Ask2; manual calibration: the manual rows only
             List<DxVolsurfacemanualdata> market = s.GetVolsurfacemanualdata(Vs);
             Assert.Equal(20, market.Count);
-            Assert.Equal(7.9m, market.Single(r => r.MaturityclassesShortname == "3M" && r.Priceterm == "a").Bid);
+            Assert.Equal(6.9m, market.Single(r => r.MaturityclassesShortname == "3M" && r.Priceterm == "a").Bid);
             Assert.Equal(7.6m, s.GetVolsurfacemanualdata("VS_MAN").Single().Ask);
         }
 
@@ -127,8 +128,8 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(0.07, Vol(s, "VS_VV", atm, "3M", "S"), 9);
             Assert.True(Vol(s, "VS_VV", atm * 1.05, "3M", "S") > 0.0755);
             // the spline is flat beyond the 10-delta wings
-            Assert.Equal(0.0809, Vol(s, Vs, atm * 1.5, "3M", "S"), 9);
-            Assert.Equal(0.0749, Vol(s, Vs, atm * 0.6, "3M", "S"), 9);
+            Assert.Equal(0.084, Vol(s, Vs, atm * 1.5, "3M", "S"), 9);
+            Assert.Equal(0.074, Vol(s, Vs, atm * 0.6, "3M", "S"), 9);
             // manual data (3M ATM 7.5) overrides the market quote
             Assert.Equal(0.075, Vol(s, "VS_MAN", 0.5, "3M", "D"), 9);
         }
@@ -146,6 +147,15 @@ namespace Brivalin.DX.Common.Tests
             double w3 = w(Date("3M")), w6 = w(Date("6M")), wm = w(mid);
             Assert.Equal(Math.Sqrt((0.0049 * w3 + (0.0064 * w6 - 0.0049 * w3) * (wm - w3) / (w6 - w3)) / wm), v, 9);
             Assert.Equal(0.09, s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, Date("2Y"), "D"), 9);
+            // weights applied: every day 1, the mid date 10 (its own weight): calendar days, plus 9 from the mid date on
+            DxVolsurface dx = s.GetVolsurfaceByShortname(Vs);
+            dx.Applyweight = "Y";
+            dx.Weekendwf = "1";
+            s.InputView(Vs, new VolsurfaceParams { VolsurfaceWfs = new List<DxVolsurfacewf> { new DxVolsurfacewf { VolsurfaceShortname = Vs, Maturitydate = mid, Weightfactor = "10" } } });
+            w3 = Years(Date("3M")) * 365;
+            w6 = Years(Date("6M")) * 365 + 9;
+            wm = Years(mid) * 365 + 9;
+            Assert.Equal(Math.Sqrt((0.0049 * w3 + (0.0064 * w6 - 0.0049 * w3) * (wm - w3) / (w6 - w3)) / wm), s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, mid, "D"), 9);
         }
 
         [Fact]
@@ -210,6 +220,29 @@ namespace Brivalin.DX.Common.Tests
             s.InputView(Vs, other.SelectAllSurfaceParams().Body);
             Assert.Equal(0.08, Vol(s, Vs, 0.5, "3M", "D"), 9);
             Assert.Equal(0.075, Vol(s, "VS_MAN", 0.5, "3M", "D"), 9);
+        }
+
+        [Fact]
+        public void CalAllFillsMarketDataAndStrikeComesBackFromPremium()
+        {
+            VolSurfaceImpl s = Surface(out TableStore store);
+            PairQuotesImpl quotes = new PairQuotesImpl { IPairquotesDALServer = store };
+            quotes.Load();
+            FxOptionPricing p = new FxOptionPricing { IFxoPair = s.IFxoPair, IVolSurface = s, IFloatingRates = s.FloatingRates, IPairQuotes = quotes };
+            FxArguments a = new FxArguments { Pair = Pair, TradeDate = Today, ExpiryDate = Date("3M"), Type = "Call", K = 7.0, NotionalAmount = 1000000, DealDirection = DealDirection.Mid };
+            double premium = p.CalAll(a).P;
+            // bank buys / client sells a call at mid: the offer; rd, rf from the CNY / USD curves; V from the surface
+            Assert.Equal(7.11, a.S, 12);
+            Assert.Equal(Rd, a.rd, 9);
+            Assert.Equal(Rf, a.rf, 9);
+            Assert.Equal(s.GetImpliedVol(Vs, Pair, 7.11, a.rd, a.rf, DealDirection.Mid, "Call", 7.0, Today, Date("3M"), "S"), a.V, 12);
+            FxArguments given = new FxArguments { Pair = Pair, TradeDate = Today, ExpiryDate = Date("3M"), Type = "Call", K = 7.0, NotionalAmount = 1000000, S = a.S, rd = a.rd, rf = a.rf, V = a.V };
+            Assert.Equal(premium, p.CalAll(given).P, 12);
+            given.K = double.NaN;
+            given.V = double.NaN;
+            given.P = premium;
+            p.CalStrikePriceByPremium(given);
+            Assert.Equal(7.0, given.K, 6);
         }
     }
 }

@@ -5,8 +5,8 @@ namespace Brivalin.Common.Calender
 {
     /// <summary>
     /// Saturdays and Sundays are the only non-business days. SPOT and TN are 2 business days, ON 1, SN 3;
-    /// nWD counts n business days; nD, nW, nM, nY count from the date itself and the end date rolls
-    /// modified following (to the next business day, or to the previous one when the next is in another month).
+    /// nWD counts n business days; nD, nW, nM, nY count from the date itself and the end date rolls to the next
+    /// business day, for nM and nY modified following (to the previous one when the next is in another month).
     /// </summary>
     public class Calender : ICalender
     {
@@ -37,13 +37,13 @@ namespace Brivalin.Common.Calender
             switch (t[t.Length - 1])
             {
                 case 'D':
-                    return Roll(d.AddDays(n));
+                    return Roll(d.AddDays(n), false);
                 case 'W':
-                    return Roll(d.AddDays(7 * n));
+                    return Roll(d.AddDays(7 * n), false);
                 case 'M':
-                    return Roll(d.AddMonths(n));
+                    return Roll(d.AddMonths(n), true);
                 case 'Y':
-                    return Roll(d.AddYears(n));
+                    return Roll(d.AddYears(n), true);
             }
             throw new ArgumentException("Unknown tenor: " + tenor);
         }
@@ -65,12 +65,12 @@ namespace Brivalin.Common.Calender
             return d;
         }
 
-        private static DateTime Roll(DateTime d)
+        private static DateTime Roll(DateTime d, bool modified)
         {
             DateTime r = d;
             while (!IsBusinessDay(r))
                 r = r.AddDays(1);
-            if (r.Month != d.Month)
+            if (modified && r.Month != d.Month)
             {
                 r = d;
                 while (!IsBusinessDay(r))
