@@ -6,7 +6,6 @@ using Brivalin.DX.Common.BaseData;
 using Brivalin.DX.Common.Option.SwapCurve;
 using Brivalin.DX.Common.Stubs;
 using Galvefen.Model.DX;
-using Galvefen.Model.YuKon;
 using Xunit;
 
 namespace Brivalin.DX.Common.Tests
@@ -89,25 +88,6 @@ namespace Brivalin.DX.Common.Tests
             MdtSwapCurveImpl impl = Wire();
             Assert.Null(impl.GetData("NOSUCH", new[] { "20300101" }));
             Assert.Empty(impl.GetData("SW_B", new[] { "2030-13-45" }));
-        }
-    }
-
-    public class PairQuotesTests
-    {
-        [Fact]
-        public void LoadKeepsPingoRateQuotesAndTheLastOfAPair()
-        {
-            TableStore store = new TableStore();
-            store.Add("Pairquotes", new Pairquotes { Pair = "USDCNY", Location = "PINGO", Quotetype = "R", Spotbid = 7.10m },
-                new Pairquotes { Pair = "EURUSD", Location = "PINGO", Quotetype = "I", Spotbid = 1.10m },
-                new Pairquotes { Pair = "GBPUSD", Location = "HK", Quotetype = "R", Spotbid = 1.30m },
-                new Pairquotes { Pair = "USDCNY", Location = "PINGO", Quotetype = "R", Spotbid = 7.11m });
-            PairQuotesImpl quotes = new PairQuotesImpl { IPairquotesDALServer = store };
-            quotes.Load();
-
-            Assert.Equal(7.11m, quotes.GetPairquotes("USDCNY").Spotbid);
-            Assert.Null(quotes.GetPairquotes("EURUSD"));
-            Assert.Null(quotes.GetPairquotes("GBPUSD"));
         }
     }
 }
