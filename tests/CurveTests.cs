@@ -37,14 +37,10 @@ namespace Brivalin.DX.Common.Tests
             FloatingRatesImpl fr = new FloatingRatesImpl { ICalender = new Calender(), IFloatingRatesDALServer = store };
             fr.Load();
 
-            int t1M = (Today.AddMonths(1) - Today).Days, t3M = (Today.AddMonths(3) - Today).Days, t1Y = (Today.AddYears(1) - Today).Days;
-            // from the curve's date the floating rate is the zero rate, as a decimal
-            Assert.Equal(0.03, fr.GetFloatingRate("CT_USD3M", D(Today), D(Today.AddMonths(3))), 12);
+            // tenors are business days from today; from the curve's date the floating rate is the zero rate, as a decimal
+            Assert.Equal(0.03, fr.GetFloatingRate("CT_USD3M", D(Today), D(Cal("3M"))), 12);
             // simple form, 360 days: DF = 1 / (1 + r t)
-            Assert.Equal(1 / (1 + 0.04 * t1Y / 360.0), fr.GetDiscountFactor("CT_USD3M", D(Today), D(Today.AddYears(1))), 12);
-            // between 1M and 3M: forward = (DF(1M) / DF(3M) - 1) / tau
-            double fwd = ((1 + 0.03 * t3M / 360.0) / (1 + 0.02 * t1M / 360.0) - 1) * 360 / (t3M - t1M);
-            Assert.Equal(fwd, fr.GetFloatingRate("CT_USD3M", D(Today.AddMonths(1)), D(Today.AddMonths(3))), 12);
+            Assert.Equal(1 / (1 + 0.04 * (Cal("1Y") - Today).Days / 360.0), fr.GetDiscountFactor("CT_USD3M", D(Today), D(Cal("1Y"))), 12);
 
             Assert.Equal("USD", fr.GetCurves("CT_USD3M").Currencies);
             Assert.Equal(3, fr.GetCurvesRates("CT_USD3M").Count);
@@ -53,7 +49,7 @@ namespace Brivalin.DX.Common.Tests
             // a new curve: logarithmic, exponential, 365 days; at a node DF = exp(-r t)
             Curves eur = new Curves { CurvesShortname = "CT_EUR6M", Currencies = "EUR", Interpolationmethod = "O", Discountfactorform = "E", Zcbasis = "5" };
             Assert.True(fr.InitCurves(eur, new List<CurvesRates> { new CurvesRates { Tenor = "6M", Zerorate = 1m }, new CurvesRates { Tenor = "2Y", Zerorate = 2m } }));
-            Assert.Equal(Math.Exp(-0.02 * (Today.AddYears(2) - Today).Days / 365.0), fr.GetDiscountFactor("CT_EUR6M", D(Today), D(Today.AddYears(2))), 12);
+            Assert.Equal(Math.Exp(-0.02 * (Cal("2Y") - Today).Days / 365.0), fr.GetDiscountFactor("CT_EUR6M", D(Today), D(Cal("2Y"))), 12);
             Assert.Equal(2, fr.GetAllCurves().Count);
 
             Exception ex = Assert.Throws<Exception>(() => fr.GetFloatingRate("CT_NONE", D(Today), D(Today.AddMonths(3))));

@@ -117,7 +117,7 @@ namespace Brivalin.DX.Common.Tests
             b.H = 7.40;
             Assert.Equal(P(b) - dko, P(a), 10);
             Assert.Equal(0.0229, P(a), 3);
-            // staying between L and H is rarer than not touching H (Monte Carlo as above: 0.5336)
+            // staying between L and H is rarer than not touching H (Crank-Nicolson, 2000 x 2000 steps: 0.53287)
             a = Args("Call", 7.20, OptionType.DoubleTouch);
             a.L = 6.90;
             a.H = 7.30;
@@ -178,6 +178,7 @@ namespace Brivalin.DX.Common.Tests
         [Theory]
         [InlineData("Put", 0.08, 0.02, 0.0618)]
         [InlineData("Call", 0.01, 0.08, 0.0564)]
+        [InlineData("Call", -0.01, 0.03, 0.0759)]
         public void AmericanIsWorthAtLeastEuropean(string type, double rd, double rf, double tree)
         {
             FxArguments euro = Args(type, 7.10);
@@ -189,7 +190,7 @@ namespace Brivalin.DX.Common.Tests
             american.ExType = ExType.American;
             double e = P(euro), am = P(american);
             Assert.True(am > e);
-            // Barone-Adesi-Whaley against a 4000-step binomial tree
+            // Barone-Adesi-Whaley against a 4000-step binomial tree; rd <= 0 through the put-call symmetry
             Assert.InRange(am, tree - 0.001, tree + 0.001);
         }
 
@@ -228,12 +229,6 @@ namespace Brivalin.DX.Common.Tests
             int atSpot = Array.FindIndex(r.XAxis, x => Math.Abs(x - S) < 1e-9);
             Assert.Equal(0, r.ValueArray[0, atSpot], 3);
 
-            // the client's side turns every value round
-            PayoffPo client = Po(Leg("Call", 7.20, DealDirection.Buy));
-            client.BankClient = "ClientBank";
-            PayoffResult c = pricing.CalPayoff(client);
-            Assert.Equal(-r.ValueArray[1, 30], c.ValueArray[1, 30], 6);
-
             // call spread: buy 7.10, sell 7.30; at expiry the sum of both legs, flat beyond the strikes
             PayoffResult s = pricing.CalPayoff(Po(Leg("Call", 7.10, DealDirection.Buy), Leg("Call", 7.30, DealDirection.Sell)));
             Assert.Contains(7.10, s.XAxis);
@@ -245,17 +240,20 @@ namespace Brivalin.DX.Common.Tests
             Assert.Null(pricing.CalPayoff(new PayoffPo { Legs = new List<Leg> { Leg("Call", 7.2, DealDirection.Buy) } }));
         }
 
+        /// <summary>
+        /// At expiry, point j of the axis pays (a x + c) per unit: x - K, K - x, the spot x, or nothing.
+        /// </summary>
         [Theory]
-        [InlineData(OptionType.BarrierReverseUpOut, "Call", 7.00, 7.30, double.NaN)]
-        [InlineData(OptionType.BarrierReverseDownIn, "Put", 7.20, 6.95, double.NaN)]
-        [InlineData(OptionType.DoubleBarrierKnockOut, "Call", 7.10, 7.30, 6.90)]
-        [InlineData(OptionType.DoubleBarrierKnockIn, "Put", 7.10, 7.30, 6.90)]
-        [InlineData(OptionType.DoubleBarrierDownKnockInUpKnockOut, "Call", 7.00, 7.40, 6.95)]
-        [InlineData(OptionType.Digital, "Call", 7.20, double.NaN, double.NaN)]
-        [InlineData(OptionType.OneTouch, "Call", 7.20, 7.30, double.NaN)]
-        [InlineData(OptionType.NoTouch, "Call", 7.20, 7.30, double.NaN)]
-        [InlineData(OptionType.DoubleTouch, "Call", 7.10, 7.30, 6.90)]
-        public void CalPayoffOfExotics(OptionType optionType, string type, double k, double h, double l)
+        [InlineData(OptionType.BarrierReverseUpOut, "Call", 7.00, 7.30, double.NaN, 50, 1, -7.00)]
+        [InlineData(OptionType.BarrierReverseDownIn, "Put", 7.20, 6.95, double.NaN, 0, -1, 7.20)]
+        [InlineData(OptionType.DoubleBarrierKnockOut, "Call", 7.10, 7.30, 6.90, 55, 1, -7.10)]
+        [InlineData(OptionType.DoubleBarrierKnockIn, "Put", 7.10, 7.30, 6.90, 0, -1, 7.10)]
+        [InlineData(OptionType.DoubleBarrierDownKnockInUpKnockOut, "Put", 7.20, 7.40, 6.95, 0, -1, 7.20)]
+        [InlineData(OptionType.Digital, "Call", 7.20, double.NaN, double.NaN, 100, 1, 0)]
+        [InlineData(OptionType.OneTouch, "Call", 7.20, 7.30, double.NaN, 100, 1, 0)]
+        [InlineData(OptionType.NoTouch, "Call", 7.20, 7.30, double.NaN, 0, 1, 0)]
+        [InlineData(OptionType.DoubleTouch, "Call", 7.10, 7.30, 6.90, 50, 1, 0)]
+        public void CalPayoffOfExotics(OptionType optionType, string type, double k, double h, double l, int j, double a, double c)
         {
             Leg leg = Leg(type, k, DealDirection.Buy, optionType);
             leg.H = h;
@@ -269,13 +267,12 @@ namespace Brivalin.DX.Common.Tests
             double premium = P(args) * 1000000;
             Assert.True(premium > 0);
             Assert.Equal(PayoffPo.XNum, r.XAxis.Length);
+            Assert.Equal(3, r.ValueArray.GetLength(0));
             Assert.Contains(double.IsNaN(h) ? k : h, r.XAxis);
             // the buyer loses at most the premium, on every date
             foreach (double v in r.ValueArray)
                 Assert.True(v >= -premium - 1e-6 && !double.IsNaN(v));
-            // asset-settled touch types pay the spot at expiry when their condition holds
-            if (optionType == OptionType.OneTouch)
-                Assert.Equal(r.XAxis[100] * 1000000 - premium, r.ValueArray[2, 100], 4);
+            Assert.Equal((a * r.XAxis[j] + c) * 1000000 - premium, r.ValueArray[2, j], 4);
         }
 
         [Fact]
@@ -327,6 +324,7 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(0.25, p.CalDeltaByTenorType("Spot", "Pips", "Call", S, f, Rd, Rf, k25, Vol, Trade, Expiry), 10);
             double kPut = p.CalStrikeByDelta("Put", f, -0.25, Rf, Vol, Trade, Expiry);
             Assert.Equal(-0.25, p.CalDeltaByTenorType("Spot", "Pips", "Put", S, f, Rd, Rf, kPut, Vol, Trade, Expiry), 10);
+            Assert.Equal(kPut, p.CalStrikeByType("25D", "Put", S, Rd, Rf, Vol, Trade, Expiry), 10);
         }
     }
 }

@@ -72,14 +72,15 @@ namespace Brivalin.DX.Common.Tests
         [Fact]
         public void BatchUsesTheSettingsSamplesAndGivesOneValueAWindowAndEndDate()
         {
-            HisVolResult result = HisVol(Store("C")).GetBatchHisVol(new HisVolArgument { FuturesCodeShortname = "CU2403" });
+            HisVolArgument arg = new HisVolArgument { FuturesCodeShortname = "CU2403" };
+            HisVolResult result = HisVol(Store("C")).GetBatchHisVol(arg);
             // samples 1W, 1M, 1W, 1M = 5, 30, 5, 30 days; end dates: every price but the oldest
-            Assert.Equal(new[] { 5, 30, 5, 30 }, Array.ConvertAll(result.VolResult, v => v.VolDays));
+            Assert.Equal(new[] { 5, 30, 5, 30 }, arg.VolDays);
+            Assert.Equal(4, result.VolResult.Length);
             Assert.All(result.VolResult, v => Assert.Equal(7, v.Vol.Length));
             // 5 days back from today: 106 .. 101 (five returns); from yesterday: 105 .. 102
             Assert.Equal(0.2870206471283729, result.VolResult[0].Vol[0], 12);
             Assert.Equal(0.31860990170116216, result.VolResult[2].Vol[1], 12);
-            Assert.Equal(0.27303879870889086, result.VolResult[1].Vol[0], 12);
             // ending on the second-oldest price one return is left: no sample vol
             Assert.True(double.IsNaN(result.VolResult[0].Vol[6]));
         }

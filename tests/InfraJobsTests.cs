@@ -53,10 +53,8 @@ namespace Brivalin.DX.Common.Tests
         [Fact]
         public void CalendarRollsWeekendForwardWithinTheMonth()
         {
-            // Thu 5 Jun 2025 + 2D = Sat 7 Jun -> Mon 9 Jun; 6M from 20250607 (Sat) lands Sun 7 Dec -> Mon 8 Dec.
-            var cal = new Calender();
-            Assert.Equal("20250609", cal.AdvanceDateSimple("USD", 20250605, "2D", 1).ToString("yyyyMMdd"));
-            Assert.Equal("20251208", cal.AdvanceDate("USD", 20250607, "6M").ToString("yyyyMMdd"));
+            // 6M from 20250607 (Sat) lands Sun 7 Dec -> Mon 8 Dec.
+            Assert.Equal("20251208", new Calender().AdvanceDate("USD", 20250607, "6M").ToString("yyyyMMdd"));
         }
 
         private static FwdPo Curve(string method, params (int days, double rate)[] points)

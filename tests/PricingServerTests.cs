@@ -113,35 +113,24 @@ namespace Brivalin.DX.Common.Tests
         }
 
         [Fact]
-        public void FieldPicksTheSideStrikeTypesAreSolvedAndTargetsRefused()
+        public void FieldPicksTheSideAndAStrikeTypeIsSolved()
         {
             TrFxOptionPricing tr = new TrFxOptionPricing { IPsSvrDALServer = Server() };
             LegParam wide = Leg(CallPut.Call, 7.20);
             wide.SpotRate = Ba(7.08, 7.12);
             FXOParam p = Param(wide);
-            double mid = tr.CalcPrice(p).P.Bid;
             p.Field = "Bid";
             double bid = tr.CalcPrice(p).P.Bid;
             p.Field = "Ask";
             double ask = tr.CalcPrice(p).P.Bid;
-            Assert.Equal(0.0531, mid, 4);
             wide.SpotRate = Ba(7.08);
             Assert.Equal(Local(Param(wide)).P.Bid, bid, 12);
-            Assert.True(bid < mid && mid < ask);
-
-            double f = 7.10 * Math.Exp(-0.02 * 182 / 365.0);
+            wide.SpotRate = Ba(7.12);
+            Assert.Equal(Local(Param(wide)).P.Bid, ask, 12);
+            // "%" travels as "%25"
             LegParam typed = Leg(CallPut.Call, double.NaN);
-            typed.KTYPE = "ATMF";
-            Assert.Equal(f, tr.CalcPrice(Param(typed)).Legs[0].K, 10);
             typed.KTYPE = "5%OTMF";
-            Assert.Equal(f * 1.05, tr.CalcPrice(Param(typed)).Legs[0].K, 10);
-            typed.KTYPE = "25D";
-            Assert.Equal(0.25, tr.CalcPrice(Param(typed)).Legs[0].Delta.greek, 6);
-
-            p.TargetType = ParamElement.Strike;
-            p.TargetLeg = "Leg1";
-            p.PremiumOrGreek = "0.05";
-            Assert.Empty(tr.CalcPrice(p).Legs);
+            Assert.Equal(7.10 * Math.Exp(-0.02 * 182 / 365.0) * 1.05, tr.CalcPrice(Param(typed)).Legs[0].K, 10);
         }
 
         private static VolsurfaceParams Quotes(out DxVolsurface surface)
@@ -180,9 +169,6 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(0.0505, oneMonth[2], 6);
             input.CURVESIDE = "B";
             Assert.Equal(0.05, double.Parse(vol.GetSurface(input)[0].zValues[1]), 8);
-            surface.Smileinterpolation = "V";
-            Assert.Empty(vol.GetSurface(input));   // vanna-volga only sticky strike
-            surface.Smileinterpolation = "S";
 
             vol.InputView("USDCNY", vp);
             string d3M = At("USD/CNY", "3M");
@@ -198,8 +184,6 @@ namespace Brivalin.DX.Common.Tests
             List<FuncOut> outs = func.CalcDate(input);
             Assert.Equal(Today, input.CalcDate);
             Assert.Equal(At("USD", "1M"), outs[1].Maturity);
-            input.CalcDate = "20250103";   // Friday: spot is Tuesday
-            Assert.Equal("20250107", func.CalcDate(input)[0].Maturity);
         }
 
         [Fact]

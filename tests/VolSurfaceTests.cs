@@ -141,21 +141,21 @@ namespace Brivalin.DX.Common.Tests
             string mid = DateTime.Today.AddDays(((DateTime.ParseExact(Date("3M"), "yyyyMMdd", null) - DateTime.Today).Days + (DateTime.ParseExact(Date("6M"), "yyyyMMdd", null) - DateTime.Today).Days) / 2).ToString("yyyyMMdd");
             double v = s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, mid, "D");
             Assert.InRange(v, 0.0701, 0.0799);
-            // total variance linear in business days: v^2 w = 0.07^2 w3 + (0.08^2 w6 - 0.07^2 w3) (w - w3) / (w6 - w3)
+            // total variance linear in weighted days: v^2 w = 0.07^2 w3 + (0.08^2 w6 - 0.07^2 w3) (w - w3) / (w6 - w3)
+            Func<double, double, double, double> tv = (w3, w6, wm) => Math.Sqrt((0.0049 * w3 + (0.0064 * w6 - 0.0049 * w3) * (wm - w3) / (w6 - w3)) / wm);
+            // no weights applied: business days
             Func<string, int> w = d => Enumerable.Range(1, (DateTime.ParseExact(d, "yyyyMMdd", null) - DateTime.Today).Days)
                 .Count(i => DateTime.Today.AddDays(i).DayOfWeek != DayOfWeek.Saturday && DateTime.Today.AddDays(i).DayOfWeek != DayOfWeek.Sunday);
-            double w3 = w(Date("3M")), w6 = w(Date("6M")), wm = w(mid);
-            Assert.Equal(Math.Sqrt((0.0049 * w3 + (0.0064 * w6 - 0.0049 * w3) * (wm - w3) / (w6 - w3)) / wm), v, 9);
+            Assert.Equal(tv(w(Date("3M")), w(Date("6M")), w(mid)), v, 9);
             Assert.Equal(0.09, s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, Date("2Y"), "D"), 9);
-            // weights applied: every day 1, the mid date 10 (its own weight): calendar days, plus 9 from the mid date on
+            // weights applied, every day 1: calendar days; then the mid date weighs 10 (its own weight), 9 more from it on
             DxVolsurface dx = s.GetVolsurfaceByShortname(Vs);
             dx.Applyweight = "Y";
             dx.Weekendwf = "1";
+            double c3 = Years(Date("3M")) * 365, c6 = Years(Date("6M")) * 365, cm = Years(mid) * 365;
+            Assert.Equal(tv(c3, c6, cm), s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, mid, "D"), 9);
             s.InputView(Vs, new VolsurfaceParams { VolsurfaceWfs = new List<DxVolsurfacewf> { new DxVolsurfacewf { VolsurfaceShortname = Vs, Maturitydate = mid, Weightfactor = "10" } } });
-            w3 = Years(Date("3M")) * 365;
-            w6 = Years(Date("6M")) * 365 + 9;
-            wm = Years(mid) * 365 + 9;
-            Assert.Equal(Math.Sqrt((0.0049 * w3 + (0.0064 * w6 - 0.0049 * w3) * (wm - w3) / (w6 - w3)) / wm), s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, mid, "D"), 9);
+            Assert.Equal(tv(c3, c6 + 9, cm + 9), s.GetImpliedVol(Vs, Pair, S, Rd, Rf, DealDirection.Mid, "Call", 0.5, Today, mid, "D"), 9);
         }
 
         [Fact]

@@ -13,19 +13,9 @@ namespace Brivalin.Common
             Trace.TraceInformation(message);
         }
 
-        public static void Info(Exception ex)
-        {
-            Trace.TraceInformation(ex.ToString());
-        }
-
         public static void Warn(string message)
         {
             Trace.TraceWarning(message);
-        }
-
-        public static void Warn(Exception ex)
-        {
-            Trace.TraceWarning(ex.ToString());
         }
 
         public static void Error(string message)

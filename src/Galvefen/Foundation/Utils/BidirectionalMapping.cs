@@ -5,7 +5,7 @@ namespace Galvefen.Foundation.Utils
 {
     /// <summary>
     /// A map read both ways: T1 -> T2 and T2 -> T1. Adding a key again replaces its pair;
-    /// when two T1 share one T2, GetT1 answers the last one added.
+    /// when two T1 share one T2, GetT1 answers the last one added. A key not held answers default (null).
     /// </summary>
     public class BidirectionalMapping<T1, T2>
     {
@@ -36,12 +36,16 @@ namespace Galvefen.Foundation.Utils
 
         public T2 GetT2(T1 t1)
         {
-            return forward[t1];
+            T2 t2;
+            forward.TryGetValue(t1, out t2);
+            return t2;
         }
 
         public T1 GetT1(T2 t2)
         {
-            return backward[t2];
+            T1 t1;
+            backward.TryGetValue(t2, out t1);
+            return t1;
         }
 
         public List<T2> GetAllT2()

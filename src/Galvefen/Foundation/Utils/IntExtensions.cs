@@ -9,13 +9,7 @@ namespace Galvefen.Foundation.Utils
         /// </summary>
         public static int Match(this int x, int[] xs)
         {
-            int idx = 0;
-            for (int i = 0; i < xs.Length; i++)
-            {
-                if (xs[i] <= x)
-                    idx = i;
-            }
-            return idx;
+            return MathExHelper.Match(x, Array.ConvertAll(xs, v => (double)v));
         }
 
         /// <summary>

@@ -26,16 +26,15 @@ namespace Galvefen.Foundation.Utils
         /// </summary>
         public static double CalStrikeByDelta(int phi, double S, double delta, double rd, double rf, double V, double t)
         {
-            double d1 = phi * NormalDist.Inverse(phi * delta * Math.Exp(rf * t));
-            return S * Math.Exp(-d1 * V * Math.Sqrt(t) + (rd - rf + V * V / 2) * t);
+            return CalStrikeByDelta(phi, S * Math.Exp((rd - rf) * t), delta, rf, V, t);
         }
 
         /// <summary>
-        /// Strike of the same spot delta, d1 from the forward rate.
+        /// Strike of the same spot delta, d1 from the forward rate. A put's delta counts by its size (-0.25 or 0.25).
         /// </summary>
         public static double CalStrikeByDelta(int phi, double fwdRate, double delta, double rf, double V, double t)
         {
-            double d1 = phi * NormalDist.Inverse(phi * delta * Math.Exp(rf * t));
+            double d1 = phi * NormalDist.Inverse(Math.Abs(delta) * Math.Exp(rf * t));
             return fwdRate * Math.Exp(-d1 * V * Math.Sqrt(t) + V * V / 2 * t);
         }
 

@@ -15,7 +15,7 @@ namespace Galvefen.Foundation.Common.HisVolatility
             HisVolResult result = new HisVolResult() { VolResult = new HisVolResult.VolItem[windows] };
             for (int i = 0; i < windows; i++)
             {
-                HisVolResult.VolItem item = new HisVolResult.VolItem() { VolDays = arg.VolDays[i], Vol = new double[ends] };
+                HisVolResult.VolItem item = new HisVolResult.VolItem() { Vol = new double[ends] };
                 for (int j = 0; j < ends; j++)
                 {
                     item.Vol[j] = CalVol(arg, j, arg.VolStartRateDates[i, j]);

@@ -48,11 +48,13 @@ namespace Galvefen.Foundation.Common.HisVolatility
 
     public class HisVolResult
     {
+        /// <summary>
+        /// One item a window, in the order of the argument's VolDays.
+        /// </summary>
         public VolItem[] VolResult { get; set; }
 
         public class VolItem
         {
-            public int VolDays { get; set; }
             /// <summary>
             /// One annualised vol per end date, newest first.
             /// </summary>

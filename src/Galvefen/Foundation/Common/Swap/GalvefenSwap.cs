@@ -26,10 +26,8 @@ namespace Galvefen.Foundation.Common.Swap
         /// </summary>
         public struct strPayData
         {
-            public int startDay;
             public int endDay;
             public double accrual;
-            public double legFwd;
             public double legCF;
             public double legDF;
             public double fxForward;
@@ -87,14 +85,14 @@ namespace Galvefen.Foundation.Common.Swap
             {
                 if (s.endDay <= today)
                     continue;
-                var p = new strPayData() { startDay = s.startDay, endDay = s.endDay, fxForward = leg.fxRate };
+                var p = new strPayData() { endDay = s.endDay, fxForward = leg.fxRate };
                 p.accrual = GalvefenFoundationCommon.YearFrac(s.startDay, s.endDay);
                 p.legDF = GalvefenFoundationCommon.DF(leg.shortName, today, s.endDay);
                 if (leg.legType == 0)
                 {
                     // 区间远期利率：(DF(起息)/DF(付息) - 1) / 计息期（已起息的区间自今日起）
-                    p.legFwd = (GalvefenFoundationCommon.DF(leg.shortName, today, System.Math.Max(today, s.startDay)) / p.legDF - 1) / p.accrual;
-                    p.legCF = leg.notional * (p.legFwd + leg.legRate) * p.accrual;
+                    double fwd = (GalvefenFoundationCommon.DF(leg.shortName, today, System.Math.Max(today, s.startDay)) / p.legDF - 1) / p.accrual;
+                    p.legCF = leg.notional * (fwd + leg.legRate) * p.accrual;
                 }
                 else
                 {

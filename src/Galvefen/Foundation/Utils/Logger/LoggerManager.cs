@@ -1,5 +1,3 @@
-using System.Diagnostics;
-
 namespace Galvefen.Foundation.Utils.Logger
 {
     public class LoggerManager
@@ -19,13 +17,13 @@ namespace Galvefen.Foundation.Utils.Logger
     }
 
     /// <summary>
-    /// Writes to System.Diagnostics.Trace.
+    /// Writes through LogHelper.
     /// </summary>
     public class LogWriter
     {
         public void Warn(string message)
         {
-            Trace.TraceWarning(message);
+            Brivalin.Common.LogHelper.Warn(message);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Galvefen.Foundation.Common.FxOptionPricing.BasicAlgorithm;
+using Galvefen.Foundation.Common.IRCurve;
 using Galvefen.Fundation.Common.Quant;
 
 namespace Galvefen.Fundation.Common.IRO
@@ -23,7 +25,7 @@ namespace Galvefen.Fundation.Common.IRO
                 return -1;
             surfaceMaturities = new double[maturities.Length];
             for (int i = 0; i < maturities.Length; i++)
-                surfaceMaturities[i] = GalvefenFoundationCommon.ToDate(maturities[i]).ToOADate();
+                surfaceMaturities[i] = ZeroCurve.ToDate(maturities[i]).ToOADate();
             surfaceStrikes = strikes;
             surfaceVols = vols;
             atmVols = atm;
@@ -43,7 +45,7 @@ namespace Galvefen.Fundation.Common.IRO
             {
                 int i, k;
                 double wi, wk;
-                Swaption.Locate(surfaceMaturities, GalvefenFoundationCommon.ToDate(pay).ToOADate(), out i, out wi);
+                Swaption.Locate(surfaceMaturities, ZeroCurve.ToDate(pay).ToOADate(), out i, out wi);
                 int i1 = Math.Min(i + 1, surfaceMaturities.Length - 1);
                 double vol;
                 if (surfaceStrikes.Length == 0)
@@ -79,7 +81,7 @@ namespace Galvefen.Fundation.Common.IRO
                 double df0 = GalvefenFoundationCommon.DF(curve, today, prev);
                 double df1 = GalvefenFoundationCommon.DF(curve, today, payTimes[i]);
                 double f = (df0 / df1 - 1) / P[i];
-                double g = N[i] * P[i] * df1 * GalvefenFoundationCommon.Black(isCap, f, strike, vol[i], GalvefenFoundationCommon.YearFrac(today, prev));
+                double g = N[i] * P[i] * df1 * GBlackScholesHelper.CalPrice(isCap ? "call" : "put", f, strike, 0, 0, GalvefenFoundationCommon.YearFrac(today, prev), vol[i]);
                 if (double.IsNaN(g))
                     return -1;
                 Gk.Add(g);

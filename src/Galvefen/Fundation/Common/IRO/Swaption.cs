@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Galvefen.Foundation.Common.FxOptionPricing.BasicAlgorithm;
 using Galvefen.Fundation.Common.Quant;
 
 namespace Galvefen.Fundation.Common.IRO
@@ -70,8 +71,7 @@ namespace Galvefen.Fundation.Common.IRO
                 annuity += GalvefenFoundationCommon.YearFrac(s.startDay, s.endDay) * GalvefenFoundationCommon.DF(curve, baseDate, s.endDay);
             double forward = (GalvefenFoundationCommon.DF(curve, baseDate, start)
                 - GalvefenFoundationCommon.DF(curve, baseDate, schedule[schedule.Count - 1].endDay)) / annuity;
-            double p = annuity * GalvefenFoundationCommon.Black("call".Equals(callPut.ToLower()), forward, strike, vol,
-                GalvefenFoundationCommon.YearFrac(baseDate, start));
+            double p = annuity * GBlackScholesHelper.CalPrice(callPut, forward, strike, 0, 0, GalvefenFoundationCommon.YearFrac(baseDate, start), vol);
             if (double.IsNaN(p))
                 return -1;
             price = p;

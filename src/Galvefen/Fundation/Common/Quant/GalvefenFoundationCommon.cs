@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Brivalin.Common.Calender;
+using Galvefen.Foundation.Common.IRCurve;
 using Galvefen.Fundation.Common.SwapCurve;
 
 namespace Galvefen.Fundation.Common.Quant
 {
     /// <summary>
-    /// 利率衍生品公共计算：付息计划、年化期限、折现因子、Black公式
+    /// 利率衍生品公共计算：付息计划、年化期限、折现因子
     /// </summary>
     public class GalvefenFoundationCommon
     {
@@ -25,8 +25,8 @@ namespace Galvefen.Fundation.Common.Quant
         /// </summary>
         public static int ScheduleGenerator(string ccy, int start, int end, int payFreq, int adjust, ref List<strDateSection> schedule)
         {
-            DateTime s = ToDate(start);
-            DateTime e = ToDate(end);
+            DateTime s = ZeroCurve.ToDate(start);
+            DateTime e = ZeroCurve.ToDate(end);
             if (payFreq <= 0 || e <= s)
                 return -1;
             int step = 12 / payFreq;
@@ -35,9 +35,9 @@ namespace Galvefen.Fundation.Common.Quant
             int prev = start;
             for (int i = 1; i <= n; i++)
             {
-                int next = i == n ? end : ToInt(s.AddMonths(i * step));
+                int next = i == n ? end : ZeroCurve.ToInt(s.AddMonths(i * step));
                 if (adjust != 0)
-                    next = ToInt(calender.AdvanceDateSimple(ccy, next, "0D", 1));
+                    next = ZeroCurve.ToInt(calender.AdvanceDateSimple(ccy, next, "0M", 1));
                 schedule.Add(new strDateSection() { startDay = prev, endDay = next });
                 prev = next;
             }
@@ -46,19 +46,9 @@ namespace Galvefen.Fundation.Common.Quant
 
         private static Calender calender = new Calender();
 
-        internal static DateTime ToDate(int yyyyMMdd)
-        {
-            return DateTime.ParseExact(yyyyMMdd.ToString(), "yyyyMMdd", CultureInfo.InvariantCulture);
-        }
-
-        internal static int ToInt(DateTime d)
-        {
-            return int.Parse(d.ToString("yyyyMMdd"));
-        }
-
         internal static int Today
         {
-            get { return ToInt(DateTime.Today); }
+            get { return ZeroCurve.ToInt(DateTime.Today); }
         }
 
         /// <summary>
@@ -66,7 +56,7 @@ namespace Galvefen.Fundation.Common.Quant
         /// </summary>
         internal static double YearFrac(int d1, int d2)
         {
-            return (ToDate(d2) - ToDate(d1)).Days / 365.0;
+            return ZeroCurve.YearFrac(d1, d2, 3);
         }
 
         /// <summary>
@@ -77,20 +67,6 @@ namespace Galvefen.Fundation.Common.Quant
             double value = double.NaN;
             int ret = GalvefenSwapCurve.GetDiscountFactor(curve, baseDate, day, ref value);
             return ret == 0 || ret == 1 ? value : double.NaN;
-        }
-
-        /// <summary>
-        /// Black公式（未折现）：call = F N(d1) - K N(d2)，put = K N(-d2) - F N(-d1)
-        /// </summary>
-        internal static double Black(bool call, double f, double k, double vol, double t)
-        {
-            double w = call ? 1 : -1;
-            if (t <= 0 || vol <= 0)
-                return Math.Max(w * (f - k), 0);
-            double sd = vol * Math.Sqrt(t);
-            double d1 = (Math.Log(f / k) + sd * sd / 2) / sd;
-            double d2 = d1 - sd;
-            return w * (f * Galvefen.Foundation.Utils.MathExHelper.CND(w * d1) - k * Galvefen.Foundation.Utils.MathExHelper.CND(w * d2));
         }
     }
 }

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using Brivalin.Common.Calender;
 using Galvefen.Foundation.Common.IRCurve;
 
 namespace Galvefen.Fundation.Common.SwapCurve
 {
     /// <summary>
-    /// Registry, shared by every caller, of named zero curves given as tenor / zero rate (percent) pairs from a base date.
+    /// Registry, shared by every caller, of named zero curves given as tenor / zero rate (percent) pairs from a base date
+    /// (tenors turned into business days by the calendar).
     /// The methods answer 1 on success, -1 for an unknown curve, -2 for bad dates or tenors.
     /// </summary>
     public static class GalvefenSwapCurve
@@ -27,6 +29,7 @@ namespace Galvefen.Fundation.Common.SwapCurve
         }
 
         private static readonly ConcurrentDictionary<string, ZeroCurve> curves = new ConcurrentDictionary<string, ZeroCurve>();
+        private static readonly Calender calender = new Calender();
 
         public static int FloatingRateSet(string name, ref strCurverData data, int baseDate, strRateIn[] rates, int n)
         {
@@ -37,12 +40,14 @@ namespace Galvefen.Fundation.Common.SwapCurve
                 Compounding = data.discountFactorForm == "Compound" ? 2 : data.discountFactorForm == "Exponential" ? -1 : 1,
                 Interp = data.InterpolationMethod == "Logarithmic" ? "logarithmic" : "linear"
             };
+            string ccy = data.ccy;
             try
             {
-                foreach (strRateIn r in rates.Take(n).OrderBy(r => TenorDate(baseDate, r.cTennor)))
+                // two tenors landing on one business day: the first is kept
+                foreach (strRateIn r in rates.Take(n).OrderBy(r => TenorDate(ccy, baseDate, r.cTennor)))
                 {
-                    double t = c.Time(TenorDate(baseDate, r.cTennor));
-                    if (t <= (c.T.Count == 0 ? 0 : c.T[c.T.Count - 1])) return -2;
+                    double t = c.Time(TenorDate(ccy, baseDate, r.cTennor));
+                    if (t <= (c.T.Count == 0 ? 0 : c.T[c.T.Count - 1])) continue;
                     c.T.Add(t);
                     c.Z.Add(r.dvalue / 100);
                 }
@@ -84,22 +89,9 @@ namespace Galvefen.Fundation.Common.SwapCurve
             return 1;
         }
 
-        /// <summary>ON, TN, SN (1, 2, 3 days) or n followed by D, W, M, Y, from the date.</summary>
-        private static int TenorDate(int date, string tenor)
+        private static int TenorDate(string ccy, int date, string tenor)
         {
-            DateTime d = ZeroCurve.ToDate(date);
-            string t = tenor.Trim().ToUpper();
-            int i = Array.IndexOf(new[] { "ON", "TN", "SN" }, t);
-            if (i >= 0) return ZeroCurve.ToInt(d.AddDays(i + 1));
-            int k = int.Parse(t.Substring(0, t.Length - 1));
-            switch (t[t.Length - 1])
-            {
-                case 'D': return ZeroCurve.ToInt(d.AddDays(k));
-                case 'W': return ZeroCurve.ToInt(d.AddDays(7 * k));
-                case 'M': return ZeroCurve.ToInt(d.AddMonths(k));
-                case 'Y': return ZeroCurve.ToInt(d.AddYears(k));
-            }
-            throw new FormatException("Unknown tenor " + tenor);
+            return ZeroCurve.ToInt(calender.AdvanceDateSimple(ccy, date, tenor, 1));
         }
     }
 }

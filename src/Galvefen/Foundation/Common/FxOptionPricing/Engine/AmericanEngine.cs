@@ -12,11 +12,19 @@ namespace Galvefen.Foundation.Common.FxOptionPricing.Engine
     {
         public override double CalPremium(FxArguments args)
         {
-            double euro = base.CalPremium(args);
             bool fwd = OnForward(args);
-            double S = fwd ? args.F : args.S, K = args.K, r = args.rd, b = fwd ? 0 : args.rd - args.rf;
-            double v = args.V, T = args.T;
+            double S = fwd ? args.F : args.S, r = args.rd, b = fwd ? 0 : args.rd - args.rf;
             int phi = IsCall(args) ? 1 : -1;
+            // the quadratic needs r > 0: else price by the put-call symmetry C(S, K, r, b) = P(K, S, r - b, -b)
+            if (r <= 0)
+                return Price(-phi, args.K, S, r - b, -b, args.V, args.T);
+            return Price(phi, S, args.K, r, b, args.V, args.T);
+        }
+
+        private static double Price(int phi, double S, double K, double r, double b, double v, double T)
+        {
+            string type = phi > 0 ? "Call" : "Put";
+            double euro = GBlackScholesHelper.CalPrice(type, S, K, r, b, T, v);
             if (!(v * Math.Sqrt(T) > 0) || r <= 0 || (phi > 0 && b >= r))
                 return euro;
             double n = 2 * b / (v * v), m = 2 * r / (v * v), k = 1 - Math.Exp(-r * T);
@@ -25,12 +33,11 @@ namespace Galvefen.Foundation.Common.FxOptionPricing.Engine
             // early-exercise premium at s: phi*(1 - e^((b-r)T) N(phi d1(s))) s / q
             double Early(double s)
             {
-                double d1 = (Math.Log(s / K) + (b + v * v / 2) * T) / (v * Math.Sqrt(T));
-                return phi * (1 - Math.Exp((b - r) * T) * N(phi * d1)) * s / q;
+                return phi * (1 - Math.Abs(GBlackScholesHelper.CalDelta(type, s, K, r, b, T, v))) * s / q;
             }
             double Gap(double s)
             {
-                return phi * (s - K) - GBlackScholesHelper.CalPrice(args.Type, s, K, r, b, T, v) - Early(s);
+                return phi * (s - K) - GBlackScholesHelper.CalPrice(type, s, K, r, b, T, v) - Early(s);
             }
 
             // critical price: Gap < 0 at the strike, > 0 deep in the money
