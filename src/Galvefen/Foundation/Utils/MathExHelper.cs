@@ -48,5 +48,40 @@ namespace Galvefen.Foundation.Utils
                 i++;
             return i;
         }
+
+        /// <summary>
+        /// Second derivatives of the natural cubic spline through (x, y), x ascending.
+        /// </summary>
+        public static double[] CubicSpline(double[] x, double[] y)
+        {
+            int n = x.Length;
+            double[] y2 = new double[n], u = new double[n];
+            for (int i = 1; i < n - 1; i++)
+            {
+                double sig = (x[i] - x[i - 1]) / (x[i + 1] - x[i - 1]), p = sig * y2[i - 1] + 2;
+                y2[i] = (sig - 1) / p;
+                u[i] = (y[i + 1] - y[i]) / (x[i + 1] - x[i]) - (y[i] - y[i - 1]) / (x[i] - x[i - 1]);
+                u[i] = (6 * u[i] / (x[i + 1] - x[i - 1]) - sig * u[i - 1]) / p;
+            }
+            for (int k = n - 2; k >= 0; k--)
+                y2[k] = y2[k] * y2[k + 1] + u[k];
+            return y2;
+        }
+
+        /// <summary>
+        /// The spline of CubicSpline at k, flat beyond the first and last x.
+        /// </summary>
+        public static double CubicSplineValue(double[] x, double[] y, double[] y2, double k)
+        {
+            int n = x.Length, i = 1;
+            if (k <= x[0])
+                return y[0];
+            if (k >= x[n - 1])
+                return y[n - 1];
+            while (x[i] < k)
+                i++;
+            double h = x[i] - x[i - 1], a = (x[i] - k) / h, b = 1 - a;
+            return a * y[i - 1] + b * y[i] + ((a * a * a - a) * y2[i - 1] + (b * b * b - b) * y2[i]) * h * h / 6;
+        }
     }
 }

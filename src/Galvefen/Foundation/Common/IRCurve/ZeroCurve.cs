@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Galvefen.Foundation.Utils;
 
 namespace Galvefen.Foundation.Common.IRCurve
 {
@@ -77,19 +78,14 @@ namespace Galvefen.Foundation.Common.IRCurve
                 double l = l0 + (Math.Log(Df(Z[i], T[i], Compounding)) - l0) * (t - t0) / (T[i] - t0);
                 return Zero(Math.Exp(l), t, Compounding);
             }
-            if (t <= T[0]) return Z[0];
-            double h = T[i] - T[i - 1], a = (T[i] - t) / h, b = (t - T[i - 1]) / h;
-            if (Interp != "spline") return a * Z[i - 1] + b * Z[i];
-            // second derivatives of the natural spline (tridiagonal system, zero at both ends)
-            double[] m = new double[n], c = new double[n];
-            for (int k = 1; k < n - 1; k++)
+            if (Interp == "spline")
             {
-                double h0 = T[k] - T[k - 1], h1 = T[k + 1] - T[k], p = 2 * (h0 + h1) - h0 * c[k - 1];
-                c[k] = h1 / p;
-                m[k] = (6 * ((Z[k + 1] - Z[k]) / h1 - (Z[k] - Z[k - 1]) / h0) - h0 * m[k - 1]) / p;
+                double[] x = T.ToArray(), y = Z.ToArray();
+                return MathExHelper.CubicSplineValue(x, y, MathExHelper.CubicSpline(x, y), t);
             }
-            for (int k = n - 2; k > 0; k--) m[k] -= c[k] * m[k + 1];
-            return a * Z[i - 1] + b * Z[i] + ((a * a * a - a) * m[i - 1] + (b * b * b - b) * m[i]) * h * h / 6;
+            if (t <= T[0]) return Z[0];
+            double a = (T[i] - t) / (T[i] - T[i - 1]);
+            return a * Z[i - 1] + (1 - a) * Z[i];
         }
     }
 }

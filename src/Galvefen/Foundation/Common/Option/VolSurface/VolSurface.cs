@@ -64,7 +64,7 @@ namespace Galvefen.Foundation.Common.Option.VolSurface
                 ys[i] = vs[i];
             }
             Array.Sort(ks, ys);
-            double[] y2 = Spline(ks, ys);
+            double[] y2 = MathExHelper.CubicSpline(ks, ys);
             bool call = "CallD".Equals(stickyRule), put = "PutD".Equals(stickyRule);
             for (int i = 0; i < nxs; i++)
             {
@@ -75,10 +75,10 @@ namespace Galvefen.Foundation.Common.Option.VolSurface
                     for (int it = 0; it < 50; it++)
                     {
                         k = call || put ? DeltaStrike(call ? Math.Abs(xs[i]) : -Math.Abs(xs[i]), vol, F, rf, t, convV) : PillarStrike(xs[i], vol, F, rf, t, convV);
-                        vol = Splint(ks, ys, y2, k);
+                        vol = MathExHelper.CubicSplineValue(ks, ys, y2, k);
                     }
                 }
-                result[i] = Splint(ks, ys, y2, k);
+                result[i] = MathExHelper.CubicSplineValue(ks, ys, y2, k);
             }
         }
 
@@ -121,35 +121,6 @@ namespace Galvefen.Foundation.Common.Option.VolSurface
         private static double DeltaStrike(double d, double vol, double F, double rf, double t, Convention conv)
         {
             return MathExHelper.CalStrikeByDelta(d > 0 ? 1 : -1, F, d, "Spot".Equals(conv.DeltaConv) ? rf : 0, vol, t);
-        }
-
-        private static double[] Spline(double[] x, double[] y)
-        {
-            int n = x.Length;
-            double[] y2 = new double[n], u = new double[n];
-            for (int i = 1; i < n - 1; i++)
-            {
-                double sig = (x[i] - x[i - 1]) / (x[i + 1] - x[i - 1]), p = sig * y2[i - 1] + 2;
-                y2[i] = (sig - 1) / p;
-                u[i] = (y[i + 1] - y[i]) / (x[i + 1] - x[i]) - (y[i] - y[i - 1]) / (x[i] - x[i - 1]);
-                u[i] = (6 * u[i] / (x[i + 1] - x[i - 1]) - sig * u[i - 1]) / p;
-            }
-            for (int k = n - 2; k >= 0; k--)
-                y2[k] = y2[k] * y2[k + 1] + u[k];
-            return y2;
-        }
-
-        private static double Splint(double[] x, double[] y, double[] y2, double k)
-        {
-            int n = x.Length, i = 1;
-            if (k <= x[0])
-                return y[0];
-            if (k >= x[n - 1])
-                return y[n - 1];
-            while (x[i] < k)
-                i++;
-            double h = x[i] - x[i - 1], a = (x[i] - k) / h, b = 1 - a;
-            return a * y[i - 1] + b * y[i] + ((a * a * a - a) * y2[i - 1] + (b * b * b - b) * y2[i]) * h * h / 6;
         }
     }
 }
