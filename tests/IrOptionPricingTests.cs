@@ -140,7 +140,7 @@ namespace Brivalin.DX.Common.Tests
         }
 
         [Fact]
-        public void CrsAppliesSpotToTheOtherCurrencyLeg()
+        public void CrsDiscountsEachLegOnItsOwnCurve()
         {
             IrOptionPricing pricing = Wire();
             IrArgument args = Irs(1, 0.02, 0);
@@ -150,14 +150,15 @@ namespace Brivalin.DX.Common.Tests
             args.Leg1Ccy = "EUR";
             args.Leg1DfCurve = "IRO_EUR";
             args.Leg2Notional = 1.1e6;
+            args.Leg2PayFreq = 4;
             DateTime eff = Add(Today, "SPOT");
             List<DateTime> dates = Dates(eff, 3, 1);
             IrResult r = pricing.Cal(args);
 
-            // EUR fixed coupons in USD at the spot; USD floating leg worth N2 (DF(eff) - DF(end))
-            Assert.Equal(-1.1 * 1e6 * 0.02 * Tau(eff, dates[0]), r.CashFlows[0].PaymentP, 6);
-            Assert.Equal(1.1e6 * (DF("IRO_USD", eff) - DF("IRO_USD", dates[2])), r.CashFlows.Sum(c => c.PaymentR * c.Discount), 6);
-            Assert.Equal(r.CashFlows.Sum(c => (c.PaymentR + c.PaymentP) * c.Discount) - 100, r.NPV, 6);
+            // EUR fixed coupons on the EUR curve, turned into USD at the spot; USD floating leg worth N2 (DF(eff) - DF(end))
+            double eur = 1e6 * 0.02 * Annuity("IRO_EUR", eff, dates);
+            double usd = 1.1e6 * (DF("IRO_USD", eff) - DF("IRO_USD", dates[2]));
+            Assert.Equal(usd - 1.1 * eur - 100, r.NPV, 6);
         }
 
         // a 5-year annual swap from start, struck at ATM as IrOptionPricing reads it: (1 - DF(end)) / sum of DFs a year

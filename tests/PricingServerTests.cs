@@ -240,11 +240,24 @@ namespace Brivalin.DX.Common.Tests
 
             data.RemoveRange(1, 2);   // under three instruments the server builds no curve
             Assert.Empty(yc.GetCurveData(curve, data, new[] { date }));
+        }
 
-            DxYieldcurveProperty created = new DxYieldcurveProperty { CurvesShortname = "CNY_Z", Currencies = "CNY", Curveside = "Bid" };
-            Assert.True(yc.CreateCurve(created, new[] { date }, new[] { 2.0 }));
-            Assert.Same(created, yc.GetYieldCurves("CNY_Z"));
-            Assert.False(yc.CreateCurve(created, new int[0], new double[0]));
+        [Fact]
+        public void TrYieldCurveAnswersACreatedCurveFromItsZeroRatesAndAnUnknownOneWithNaN()
+        {
+            TableStore store = new TableStore();
+            TrYieldCurveImpl yc = new TrYieldCurveImpl { IPsSvrDALServer = Server(store), IDxYieldcurvePropertyDALServer = store, IDxYieldcurveCurvedataDALServer = store };
+            DxYieldcurveProperty created = new DxYieldcurveProperty { CurvesShortname = "CNY_Z", Currencies = "CNY", Daycount = "A", Discountfactorform = "E", Interpolationmethod = "L", Settlementdate = Today };
+            int[] dates = { int.Parse(At("CNY", "1Y")), int.Parse(At("CNY", "2Y")), int.Parse(At("CNY", "3Y")) };
+            Assert.False(yc.CreateCurve(created, new[] { dates[0], dates[1] }, new[] { 0.021, 0.023 }));
+            Assert.True(yc.CreateCurve(created, dates, new[] { 0.021, 0.023, 0.025 }));
+
+            // percent, as the server answers; exponential, act/365 from today: DF = exp(-z t)
+            Assert.Equal(new[] { 2.1, 2.3, 2.5 }, yc.GetZeroRates("CNY_Z", dates).Select(z => Math.Round(z, 10)));
+            double t = (DateTime.ParseExact(dates[1] + "", "yyyyMMdd", null) - Day).Days / 365.0;
+            Assert.Equal(Math.Exp(-0.023 * t), yc.GetDiscountFactors("CNY_Z", dates)[1], 12);
+            Assert.Equal(2.1, yc.GetForwardRates("CNY_Z", dates)[0], 10);   // from today, the zero rate
+            Assert.True(double.IsNaN(yc.GetZeroRates("CNY_NONE", dates)[0]));
         }
     }
 }

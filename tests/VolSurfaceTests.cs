@@ -5,10 +5,12 @@ using Brivalin.Common.Calender;
 using Brivalin.DX.Common.BaseData;
 using Brivalin.DX.Common.Option;
 using Brivalin.DX.Common.Option.FloatingRates;
+using Brivalin.DX.Common.Option.Func;
 using Brivalin.DX.Common.Option.VolSurface;
 using Brivalin.DX.Common.Stubs;
 using Galvefen.Foundation.Common.FxOptionPricing.Math;
 using Galvefen.Foundation.Common.FxOptionPricing.Model;
+using Galvefen.Foundation.Utils;
 using Galvefen.Model.DX;
 using Galvefen.Model.YuKon;
 using Xunit;
@@ -197,6 +199,15 @@ namespace Brivalin.DX.Common.Tests
             si.DxVolsurface = vp.Volsurface[1];
             si.StickyRule = "D";
             Assert.Empty(s.GetSurface(si));
+        }
+
+        [Fact]
+        public void SurfaceTenorDatesAreTheCalendarDatesOfItsOwnTenors()
+        {
+            VolSurfaceImpl s = Surface(out _);
+            BidirectionalMapping<string, FuncOut> dates = s.GetSurfaceTennorDate(s.GetVolsurfaceByShortname(Vs));
+            Assert.Equal(Tenors.Select(Date), Tenors.Select(t => dates.GetT2(t).Maturity));
+            Assert.Equal(2, s.GetSurfaceTennorDate(s.GetVolsurfaceByShortname("VS_TWO")).Count);
         }
 
         [Fact]

@@ -601,6 +601,12 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
         public override BidirectionalMapping<string, FuncOut> GetSurfaceTennorDate(DxVolsurface Volsurface)
         {
+            this.dicVolTenordate.Clear();
+            foreach (string tenor in GetAllDateList(Volsurface.VolsurfaceShortname))
+            {
+                DateTime valdate = Calender.AdvanceDateSimple(Volsurface.Pair, this.bDate, tenor, 1);
+                this.dicVolTenordate.Add(tenor, new FuncOut { Tenor = tenor, Maturity = valdate.ToString("yyyyMMdd") });
+            }
             return this.dicVolTenordate;
         }
     }

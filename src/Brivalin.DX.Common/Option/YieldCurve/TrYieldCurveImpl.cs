@@ -41,6 +41,10 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         Dictionary<string, List<DxYieldcurveDatavalues>> dicCurveValues = new Dictionary<string, List<DxYieldcurveDatavalues>>();
         Dictionary<string, BidirectionalMapping<string, string>> dicMdt = new Dictionary<string, BidirectionalMapping<string, string>>();
 
+        // CreateCurve建的曲线在本地（IrDataCurve）建立和取值，同YieldCurveImpl
+        HashSet<string> createdCurves = new HashSet<string>();
+        YieldCurveImpl localCurves = new YieldCurveImpl();
+
         public TrFuncImpl ICalender { get; set; }
 
         public IDxYieldcurvePropertyDALServer IDxYieldcurvePropertyDALServer { get; set; }
@@ -315,6 +319,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         public bool InitCurves(DxYieldcurveProperty curves, List<DxYieldcurveCurvedata> list)
         {
             if (curves == null || list == null || list.Count == 0) return false;
+            createdCurves.Remove(curves.CurvesShortname);
             dicYieldcurve[curves.CurvesShortname] = curves;
             dicCurvedata[curves.CurvesShortname] = list;
             return true;
@@ -322,22 +327,34 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
         public bool CreateCurve(DxYieldcurveProperty curves, int[] dates, double[] datas)
         {
-            return InitCurves(curves, dates.Zip(datas, (d, r) => new DxYieldcurveCurvedata { CurvesShortname = curves.CurvesShortname,
-                Term = d + "", Maturitydate = d + "", StartDatecov = startdate, Bid = (decimal)r, Ask = (decimal)r, Mid = (decimal)r }).ToList());
+            bool created = localCurves.CreateCurve(curves, dates, datas);
+            if (created) createdCurves.Add(curves.CurvesShortname);
+            return created;
+        }
+
+        /// <summary>
+        /// 本地曲线：CreateCurve建的曲线，或未知的曲线（答NaN）；其余经定价服务。利率单位同定价服务（百分数）
+        /// </summary>
+        private bool IsLocal(string curveShortName)
+        {
+            return createdCurves.Contains(curveShortName) || GetYieldCurves(curveShortName) == null;
         }
 
         public double[] GetZeroRates(string curveShortName, int[] inputDates)
         {
+            if (IsLocal(curveShortName)) return localCurves.GetZeroRates(curveShortName, inputDates);
             return CurveOut(curveShortName, inputDates).Select(o => o.ZeroRate).ToArray();
         }
 
         public double[] GetForwardRates(string curveShortName, int[] inputDates)
         {
+            if (IsLocal(curveShortName)) return localCurves.GetForwardRates(curveShortName, inputDates).Select(r => r * 100).ToArray();
             return CurveOut(curveShortName, inputDates).Select(o => o.ForwardRate).ToArray();
         }
 
         public double[] GetDiscountFactors(string curveShortName, int[] inputDates)
         {
+            if (IsLocal(curveShortName)) return localCurves.GetDiscountFactors(curveShortName, inputDates);
             return CurveOut(curveShortName, inputDates).Select(o => o.DiscountFactor).ToArray();
         }
 

@@ -34,12 +34,12 @@ namespace Galvefen.Foundation.Common.Swap
         }
 
         /// <summary>
-        /// 两腿现金流：固定腿 本金 x 票息 x 计息期，浮动腿 本金 x (远期 + 点差) x 计息期，折现因子取自腿的曲线
+        /// 两腿现金流：固定腿 本金 x 票息 x 计息期，浮动腿 本金 x (远期 + 点差) x 计息期，折现因子取自腿的曲线（换汇的腿按远期汇率换算，以另一腿的曲线折现）
         /// </summary>
         public static int SwapValue(ref strLegData leg1, ref strLegData leg2, int start, int end, int adjust,
             ref List<strPayData> cf1, ref List<strPayData> cf2)
         {
-            if (LegFlows(leg1, start, end, adjust, cf1) == -1 || LegFlows(leg2, start, end, adjust, cf2) == -1)
+            if (LegFlows(leg1, leg2.shortName, start, end, adjust, cf1) == -1 || LegFlows(leg2, leg1.shortName, start, end, adjust, cf2) == -1)
                 return -1;
             return 0;
         }
@@ -56,7 +56,7 @@ namespace Galvefen.Foundation.Common.Swap
             solve.legRate = 0;
             var cfSolve = new List<strPayData>();
             var cfOther = new List<strPayData>();
-            if (LegFlows(solve, start, end, adjust, cfSolve) == -1 || LegFlows(other, start, end, adjust, cfOther) == -1)
+            if (LegFlows(solve, other.shortName, start, end, adjust, cfSolve) == -1 || LegFlows(other, solve.shortName, start, end, adjust, cfOther) == -1)
                 return -1;
             double pv0 = 0, pvOther = 0, annuity = 0;
             foreach (var p in cfSolve)
@@ -75,7 +75,7 @@ namespace Galvefen.Foundation.Common.Swap
             return SwapValue(ref leg1, ref leg2, start, end, adjust, ref cf1, ref cf2);
         }
 
-        private static int LegFlows(strLegData leg, int start, int end, int adjust, List<strPayData> cf)
+        private static int LegFlows(strLegData leg, string otherCurve, int start, int end, int adjust, List<strPayData> cf)
         {
             var schedule = new List<GalvefenFoundationCommon.strDateSection>();
             if (GalvefenFoundationCommon.ScheduleGenerator(null, start, end, leg.legRest, adjust, ref schedule) == -1)
@@ -97,6 +97,13 @@ namespace Galvefen.Foundation.Common.Swap
                 else
                 {
                     p.legCF = leg.notional * leg.legRate * p.accrual;
+                }
+                if (leg.fxRate != 1)
+                {
+                    // 换成另一腿（功能货币）的腿：远期汇率 = 即期 x 本腿DF / 另一腿DF（利率平价），折现取另一腿的曲线
+                    double otherDF = GalvefenFoundationCommon.DF(otherCurve, today, s.endDay);
+                    p.fxForward = leg.fxRate * p.legDF / otherDF;
+                    p.legDF = otherDF;
                 }
                 if (double.IsNaN(p.legDF) || double.IsNaN(p.legCF))
                     return -1;
