@@ -54,6 +54,10 @@ namespace Brivalin.DX.Common.Tests
 
             Exception ex = Assert.Throws<Exception>(() => fr.GetFloatingRate("CT_NONE", D(Today), D(Today.AddMonths(3))));
             Assert.StartsWith("GetFloatingRate Failed!", ex.Message);
+
+            fr.UnLoad();
+            fr.Load();
+            Assert.Equal("USD", fr.GetCurves("CT_USD3M").Currencies);
         }
 
         private static DxYieldcurveProperty Property(string name, string interp)
@@ -132,6 +136,10 @@ namespace Brivalin.DX.Common.Tests
             few[2] = new DxYieldcurveCurvedata { DatakeysShortname = "NONE", Curvetype = "6", Term = "2Y" };
             few.RemoveAt(3);
             Assert.False(yc.InitCurves(p2, few));
+
+            yc.UnLoad();
+            yc.Load();
+            Assert.Same(p, yc.GetYieldCurves("CT_USDBOOT"));
         }
 
         [Theory]

@@ -275,6 +275,19 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal((a * r.XAxis[j] + c) * 1000000 - premium, r.ValueArray[2, j], 4);
         }
 
+        [Theory]
+        [InlineData(OptionType.OneTouch, 7.3019, 7.302)]
+        [InlineData(OptionType.NoTouch, 7.302, 7.3021)]
+        public void TouchPayoffAxisTakesTheBarrierBesideItsNearestPoint(OptionType optionType, double x70, double x71)
+        {
+            // no strike; H 7.302 lies nearest the axis point 7.30 (6.6 to 7.6 by 0.01)
+            Leg leg = Leg("Call", double.NaN, DealDirection.Buy, optionType);
+            leg.H = 7.302;
+            double[] x = Pricing().CalPayoff(Po(leg)).XAxis;
+            Assert.Equal(x70, x[70], 9);
+            Assert.Equal(x71, x[71], 9);
+        }
+
         [Fact]
         public void SolversRecoverVolAndStrike()
         {
@@ -300,9 +313,12 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(f, p.CalFwdRate(S, Rd, Rf, Trade, Expiry), 12);
             Assert.Equal(dns, p.CalATMD(S, Rd, Rf, Vol, Trade, Expiry), 12);
             double spot = p.CalDeltaByTenorType("Spot", "Pips", "Call", S, f, Rd, Rf, 7.2, Vol, Trade, Expiry);
-            double fwd = p.CalDeltaByTenorType("Fwd", "Percent", "Call", S, f, Rd, Rf, 7.2, Vol, Trade, Expiry);
+            double fwd = p.CalDeltaByTenorType("Fwd", "Pips", "Call", S, f, Rd, Rf, 7.2, Vol, Trade, Expiry);
             Assert.Equal(0.2866, spot, 4);
             Assert.Equal(spot * Math.Exp(Rf * T), fwd, 12);
+            // premium in the foreign currency: K / F N(d2), d2 = -0.58667; the spot one also times exp(-rf T)
+            Assert.Equal(0.285469, p.CalDeltaByTenorType("Fwd", "Percent", "Call", S, f, Rd, Rf, 7.2, Vol, Trade, Expiry), 6);
+            Assert.Equal(0.279135, p.CalDeltaByTenorType("Spot", "Percent", "Call", S, f, Rd, Rf, 7.2, Vol, Trade, Expiry), 6);
 
             Assert.Equal("ATMS", p.CalTypebyStrike("Spot", S, "Call", S, Rd, Rf, Vol, Trade, Expiry));
             Assert.Equal("ATMD", p.CalTypebyStrike("DNS", dns, "Put", S, Rd, Rf, Vol, Trade, Expiry));

@@ -73,7 +73,8 @@ namespace Brivalin.DX.Common.Tests
         public void MissingSpotIsTheQuoteOfEachSideAndNaNWithoutQuote(BankClient bankClient, double bid, double ask)
         {
             var store = new TableStore();
-            store.Add("Pairquotes", new Pairquotes { Pair = "USD/CNY", Location = "PINGO", Quotetype = "R", Spotbid = 7.10m, Spotask = 7.12m });
+            store.Add("Pairquotes", new Pairquotes { Pair = "USD/CNY", Location = "PINGO", Quotetype = "R", Spotbid = 7.10m, Spotask = 7.12m },
+                new Pairquotes { Pair = "GBP/CNY", Location = "PINGO", Quotetype = "R", Spotask = 9.02m });
             var quotes = new PairQuotesImpl { IPairquotesDALServer = store };
             quotes.Load();
             var pricing = Pricing();
@@ -81,7 +82,9 @@ namespace Brivalin.DX.Common.Tests
             var param = new FXOParam { Id = "Q" };
             param.Legs.Add(Leg(DealDirection.Buy, 7.20, 7.10, 0.05, 0.02, 0.04));
             param.Legs.Add(Leg(DealDirection.Buy, 7.20, 7.10, 0.05, 0.02, 0.04));
+            param.Legs.Add(Leg(DealDirection.Buy, 9.00, 9.00, 0.05, 0.02, 0.04));
             param.Legs[1].Pair = "EUR/CNY";
+            param.Legs[2].Pair = "GBP/CNY";
             foreach (LegParam leg in param.Legs)
             {
                 leg.SpotRate = null;
@@ -99,6 +102,8 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(bid, r.Legs[0].P.Bid, 8);
             Assert.Equal(ask, r.Legs[0].P.Ask, 8);
             Assert.True(double.IsNaN(r.Legs[1].P.Bid));
+            // GBP/CNY has no bid: the side priced on it has no spot, not a zero one
+            Assert.True(double.IsNaN(bankClient == BankClient.OurBank ? r.Legs[2].P.Bid : r.Legs[2].P.Ask));
         }
 
         [Fact]
@@ -116,6 +121,9 @@ namespace Brivalin.DX.Common.Tests
             // at the strike the bought call loses its premium; the client side sees the opposite
             Assert.Equal(-0.0495581019 * 1000000, bank[0].YValues[j], 0);
             Assert.Equal(-bank[0].YValues[j], client[0].YValues[j], 6);
+
+            param.Legs.Clear();
+            Assert.Empty(Pricing().CalcPrice(param).Legs);
         }
     }
 }

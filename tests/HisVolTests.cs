@@ -83,6 +83,11 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(0.31860990170116216, result.VolResult[2].Vol[1], 12);
             // ending on the second-oldest price one return is left: no sample vol
             Assert.True(double.IsNaN(result.VolResult[0].Vol[6]));
+            // UnLoad, then Load: the settings and latest prices are there again
+            HisVolImpl impl = HisVol(Store("C"));
+            impl.UnLoad();
+            impl.Load();
+            Assert.Equal(result.VolResult[0].Vol[0], impl.GetBatchHisVol(new HisVolArgument { FuturesCodeShortname = "CU2403" }).VolResult[0].Vol[0], 12);
         }
 
         [Fact]

@@ -97,6 +97,11 @@ namespace Brivalin.DX.Common.Tests
             var fwd = new FwdRateImpl();
             Assert.Equal(-1, fwd.FwdRateSet(Curve("Linear", (10, 0.02))));
             Assert.True(double.IsNaN(fwd.GetFwdRate("C1", Day(10))));
+            // a point whose date cannot be read
+            FwdPo bad = Curve("Linear", (10, 0.02), (30, 0.04));
+            bad.FwdRateIns[1].Date = "2027-13-45";
+            Assert.Equal(-1, fwd.FwdRateSet(bad));
+            Assert.True(double.IsNaN(fwd.GetFwdRate("C1", Day(10))));
         }
     }
 }

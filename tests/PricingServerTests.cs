@@ -219,9 +219,10 @@ namespace Brivalin.DX.Common.Tests
                 IPsSvrDALServer = server, IAdbChoices = new AdbChoices { IAdbchoicesDALServer = store }, ICalender = new TrFuncImpl { IPsSvrDalServer = server },
                 IDxYieldcurvePropertyDALServer = store, IDxYieldcurveDatavaluesDALServer = store, IDxYieldcurveCurvedataDALServer = store
             };
-            yc.Load();
-            List<DxYieldcurveCurvedata> data = null;   // Load reads on the thread pool
-            Assert.True(SpinWait.SpinUntil(() => { try { data = yc.GetCurvedatas("CNY_D"); return true; } catch (KeyNotFoundException) { return false; } }, 5000));
+            List<DxYieldcurveCurvedata> data = yc.GetCurvedatas("CNY_D");   // before the load: the rows, not yet quoted
+            Assert.Equal(3, data.Count);
+            yc.Load();   // Load reads on the thread pool
+            Assert.True(SpinWait.SpinUntil(() => (data = yc.GetCurvedatas("CNY_D"))[1].Maturitydate != null, 5000));
 
             Assert.Equal(2.2m, data[1].Bid);
             Assert.Equal(2.25m, data[0].Mid);

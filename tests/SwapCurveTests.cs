@@ -13,11 +13,13 @@ namespace Brivalin.DX.Common.Tests
     public class SwapCurveTests
     {
         // USDCNY swap points (bid/ask) at 1M, 3M, 6M; curve SW_B reads bids linearly and has 3M set by hand,
-        // curve SW_A reads asks log-linearly and has 6M set by hand.
-        private static MdtSwapCurveImpl Wire()
+        // curve SW_A reads asks log-linearly and has 6M set by hand; more feed points, if given, stand after 1M.
+        private static MdtSwapCurveImpl Wire(params Points[] more)
         {
             TableStore store = new TableStore();
-            store.Add("Points", P("1M", 10, 12), P("3M", 30, 36), P("6M", 60, 70));
+            store.Add("Points", P("1M", 10, 12));
+            store.Add("Points", more);
+            store.Add("Points", P("3M", 30, 36), P("6M", 60, 70));
             store.Add("DxSwapcurve", new DxSwapcurve { Shortname = "SW_B", Pair = "USDCNY", Curveside = "B", Interpolationmethod = "L" },
                 new DxSwapcurve { Shortname = "SW_A", Pair = "USDCNY", Curveside = "A", Interpolationmethod = "O" });
             store.Add("DxSwapmanualdata", new DxSwapmanualdata { Shortname = "SW_B", MaturityShortname = "3M", Bid = 40, Ask = 44 },
@@ -66,6 +68,8 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(10 + 30.0 * k / n, (double)res[1].Points, 9);
             Assert.Equal(40.0, (double)res[2].Points, 9);
             Assert.Equal(60.0, (double)res[3].Points, 9);
+            // a tenor the calendar cannot date is left out of the curve
+            Assert.Equal(10 + 30.0 * k / n, (double)Get(Wire(P("1Q", 15, 16)), "SW_B", dates)[1].Points, 9);
         }
 
         [Fact]

@@ -109,6 +109,9 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(20, market.Count);
             Assert.Equal(6.9m, market.Single(r => r.MaturityclassesShortname == "3M" && r.Priceterm == "a").Bid);
             Assert.Equal(7.6m, s.GetVolsurfacemanualdata("VS_MAN").Single().Ask);
+            s.UnLoad();
+            s.Load();
+            Assert.Equal(4, s.GetAllVolsurface().Count);
         }
 
         [Fact]
@@ -254,6 +257,10 @@ namespace Brivalin.DX.Common.Tests
             given.P = premium;
             p.CalStrikePriceByPremium(given);
             Assert.Equal(7.0, given.K, 6);
+            // UnLoad, then Load: the lookups are there again
+            p.UnLoad();
+            p.Load();
+            Assert.Equal(premium, p.CalAll(new FxArguments { Pair = Pair, TradeDate = Today, ExpiryDate = Date("3M"), Type = "Call", K = 7.0, NotionalAmount = 1000000, DealDirection = DealDirection.Mid }).P, 12);
         }
     }
 }

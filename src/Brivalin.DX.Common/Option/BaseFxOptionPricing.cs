@@ -212,7 +212,7 @@ namespace Brivalin.DX.Common.Option
             }
             else if (tenorType.Equals("spot") && displayType.Equals("percent"))
             {
-                Delta = phi * Math.Exp(-rf * Days365) * MathExHelper.CND(phi * d1);
+                Delta = phi * Math.Exp(-rf * Days365) * K / fwdRate * MathExHelper.CND(phi * (d1 - V * Math.Sqrt(Days365)));
             }
             else if (tenorType.Equals("fwd") && displayType.Equals("pips"))
             {
@@ -220,7 +220,7 @@ namespace Brivalin.DX.Common.Option
             }
             else if (tenorType.Equals("fwd") && displayType.Equals("percent"))
             {
-                Delta = phi * MathExHelper.CND(phi * d1);
+                Delta = phi * K / fwdRate * MathExHelper.CND(phi * (d1 - V * Math.Sqrt(Days365)));
             }
             return Delta;
         }
@@ -585,6 +585,7 @@ namespace Brivalin.DX.Common.Option
 
         public void UnLoad()
         {
+            this.reLoad = true;
             Clear();
         }
 

@@ -49,8 +49,8 @@ namespace Brivalin.DX.Common.Option
             Pairquotes PQ = IPairQuotes.GetPairquotes(pair);
             if (PQ != null)
             {
-                double bid = (double)(PQ.Spotbid.HasValue ? PQ.Spotbid.Value : 0);
-                double ask = (double)(PQ.Spotask.HasValue ? PQ.Spotask.Value : 0);
+                double bid = PQ.Spotbid.HasValue ? (double)PQ.Spotbid.Value : double.NaN;
+                double ask = PQ.Spotask.HasValue ? (double)PQ.Spotask.Value : double.NaN;
                 spot = RuleHelper.GetSpotPrice(dealDirection, callPut, bid, ask, bankClient);
             }
             return spot;
@@ -159,7 +159,7 @@ namespace Brivalin.DX.Common.Option
             if (args.IsQuanto)
                 if (OptionType.Vanilla.Equals(args.OptionType) && !string.IsNullOrEmpty(args.Pair) && !string.IsNullOrEmpty(args.QuantoCurrency) && args.Pair?.Contains(args.QuantoCurrency) == false)
                 {
-                    isOk = CheckQuantoArgs(args);
+                    isOk &= CheckQuantoArgs(args);
                 }
             return isOk;
         }
@@ -620,7 +620,7 @@ namespace Brivalin.DX.Common.Option
                 {
                     double d1 = result.XAxis[index];
                     double d2 = result.XAxis[index + 1];
-                    if (leg.K - d1 < d2 - leg.H)
+                    if (leg.H - d1 < d2 - leg.H)
                     {
                         result.XAxis[index] = leg.H;
                         result.XAxis[index + 1] = leg.H + 0.0001;
@@ -745,7 +745,7 @@ namespace Brivalin.DX.Common.Option
                 {
                     double d1 = result.XAxis[index];
                     double d2 = result.XAxis[index + 1];
-                    if (leg.K - d1 < d2 - leg.H)
+                    if (leg.H - d1 < d2 - leg.H)
                     {
                         result.XAxis[index] = leg.H - 0.0001;
                         result.XAxis[index + 1] = leg.H;
@@ -1841,7 +1841,7 @@ namespace Brivalin.DX.Common.Option
             {
                 payoffPo.BankClient = fxoParam.BankClient.ToString() ?? "";
                 payoffPo.ExpectDates = fxoParam.ExpectDates;
-                payoffPo.Pair = fxoParam.Legs[0].Pair;
+                payoffPo.Pair = fxoParam.Legs?.FirstOrDefault()?.Pair;
                 payoffPo.minX = fxoParam.minX;
                 payoffPo.maxX = fxoParam.maxX;
             }
@@ -1908,7 +1908,7 @@ namespace Brivalin.DX.Common.Option
                 }
             }
             //Bid ~ Ask
-            DealDirection dealDirection = fxoParam.Legs[0].DealDirection;
+            DealDirection dealDirection = fxoParam.Legs?.FirstOrDefault()?.DealDirection ?? DealDirection.Buy;
             foreach (LegResult legResult in fxoResult.Legs)
             {
                 if (DealDirection.Buy.Equals(dealDirection))

@@ -390,6 +390,7 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
         /// </summary>
         public void UnLoad()
         {
+            reload = true;
             Clear();
         }
         #endregion

@@ -104,6 +104,7 @@ namespace Brivalin.DX.Common.Option.SwapCurve
         public void UnLoad()
         {
             this.dicManualData.Clear();
+            this.dicCurve.Clear();
         }
     }
 }

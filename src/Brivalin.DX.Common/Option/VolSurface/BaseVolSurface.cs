@@ -596,6 +596,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
         public void UnLoad()
         {
+            reLoad = true;
             Clear();
         }
     }

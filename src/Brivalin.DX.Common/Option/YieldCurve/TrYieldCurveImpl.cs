@@ -13,6 +13,7 @@ using Galvefen.Model.Common;
 using Galvefen.Model.DX;
 using Galvefen.Model.DX.PeSvr;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -27,7 +28,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
         BidirectionalMapping<string, string> MonthMap = new BidirectionalMapping<string, string>();
 
-        Dictionary<string, DxYieldcurveProperty> dicYieldcurve = new Dictionary<string, DxYieldcurveProperty>();
+        ConcurrentDictionary<string, DxYieldcurveProperty> dicYieldcurve = new ConcurrentDictionary<string, DxYieldcurveProperty>();
 
 
 
@@ -38,8 +39,8 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         BidirectionalMapping<string, string> sdateconvMap = new BidirectionalMapping<string, string>();
 
         BidirectionalMapping<string, string> MdtMap = new BidirectionalMapping<string, string>();
-        Dictionary<string, List<DxYieldcurveDatavalues>> dicCurveValues = new Dictionary<string, List<DxYieldcurveDatavalues>>();
-        Dictionary<string, BidirectionalMapping<string, string>> dicMdt = new Dictionary<string, BidirectionalMapping<string, string>>();
+        ConcurrentDictionary<string, List<DxYieldcurveDatavalues>> dicCurveValues = new ConcurrentDictionary<string, List<DxYieldcurveDatavalues>>();
+        ConcurrentDictionary<string, BidirectionalMapping<string, string>> dicMdt = new ConcurrentDictionary<string, BidirectionalMapping<string, string>>();
 
         // CreateCurve建的曲线在本地（IrDataCurve）建立和取值，同YieldCurveImpl
         HashSet<string> createdCurves = new HashSet<string>();
@@ -93,7 +94,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                             foreach (var item in msg.Body)
                             {
                                 if (!string.IsNullOrEmpty(item.CurvesShortname)&& !dicYieldcurve.ContainsKey(item.CurvesShortname))
-                                    dicYieldcurve.Add(item.CurvesShortname, item);
+                                    dicYieldcurve.TryAdd(item.CurvesShortname, item);
                             }
                         }
 
@@ -159,11 +160,11 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                                 
 
                                 if (!dicMdt.ContainsKey(item.CurvesShortname))
-                                    dicMdt.Add(item.CurvesShortname, MdtMap);
+                                    dicMdt.TryAdd(item.CurvesShortname, MdtMap);
 
                                 if (!dicCurveValues.ContainsKey(item.CurvesShortname))
                                 {
-                                    dicCurveValues.Add(item.CurvesShortname, curveval);
+                                    dicCurveValues.TryAdd(item.CurvesShortname, curveval);
                                 }
                             }
                         }
@@ -192,7 +193,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                 foreach (DxYieldcurveCurvedata item in msg.Body)
                 {
 
-                    List<DxYieldcurveDatavalues> curveval = dicCurveValues[item.CurvesShortname].Where(a =>
+                    List<DxYieldcurveDatavalues> curveval = dicCurveValues.GetValueOrDefault(item.CurvesShortname, new List<DxYieldcurveDatavalues>()).Where(a =>
                      {
                          if (item.DatakeysShortname == a.DatakeysShortname)
                          {
@@ -202,7 +203,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                      }).ToList();
 
                     BidirectionalMapping<string, string> MdtMap = new BidirectionalMapping<string, string>();
-                    MdtMap=dicMdt[item.CurvesShortname];
+                    MdtMap=dicMdt.GetValueOrDefault(item.CurvesShortname, MdtMap);
 
                     if (curveval.Count>0)
                     {
@@ -229,6 +230,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
             fn.CalcDate = baseDate;
             fn.Tenors = t.ToList();
             List<FuncOut> lst = ICalender.CalcDate(fn);
+            sdateconvMap = new BidirectionalMapping<string, string>();
 
             foreach (FuncOut item in lst)
             {
@@ -302,7 +304,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                     {
                         if (!string.IsNullOrEmpty(item.CurvesShortname) && !dicYieldcurve.ContainsKey(item.CurvesShortname))
                         {
-                            dicYieldcurve.Add(item.CurvesShortname, item);
+                            dicYieldcurve.TryAdd(item.CurvesShortname, item);
                             dxYieldcurve = item;
                         }
                     }
@@ -423,7 +425,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
             GalvefenMsg<List<YieldCurveReply>> msg1 = IPsSvrDALServer.RequestYieldCurve(req);
 
-            if (msg1 != null && msg1.Body != null)
+            if (msg1 != null && WebServicesHelper.CheckResult(msg1.Header) && msg1.Body != null)
             {
                 foreach (YieldCurveReply item in msg1.Body)
                 {

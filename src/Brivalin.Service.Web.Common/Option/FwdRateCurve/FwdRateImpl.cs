@@ -19,7 +19,8 @@ namespace Brivalin.DX.Common.Option.FwdRateCurve
         /// <returns></returns>
         public int FwdRateSet(FwdPo fwdPo)
         {
-            if (fwdPo == null || string.IsNullOrEmpty(fwdPo.Shortname) || string.IsNullOrEmpty(fwdPo.InterpolationMethod) || fwdPo.FwdRateIns == null || fwdPo.FwdRateIns.Length < 2)
+            if (fwdPo == null || string.IsNullOrEmpty(fwdPo.Shortname) || string.IsNullOrEmpty(fwdPo.InterpolationMethod) || fwdPo.FwdRateIns == null || fwdPo.FwdRateIns.Length < 2
+                || fwdPo.FwdRateIns.Any(o => !DateExHelper.TryParseExact(o.Date, out DateTime _)))
                 return -1;
 
 

@@ -6,6 +6,7 @@ using Galvefen.Foundation.Utils;
 using Galvefen.Model.DX;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 #endregion Using
 
@@ -58,8 +59,11 @@ namespace Brivalin.DX.Common.Option.SwapCurve
                     catch (Exception ex)
                     {
                         LogHelper.Error(ex);
+                        days[i] = int.MinValue;   // a tenor the calendar cannot date is no point of the curve
                     }
                 }
+                pts = pts.Where((p, k) => days[k] != int.MinValue).ToArray();
+                days = days.Where(d => d != int.MinValue).ToArray();
 
                 if (days.Length < 2) return result;
 

@@ -225,6 +225,7 @@ namespace Brivalin.DX.Common.Option.FloatingRates
 
         public void UnLoad()
         {
+            reLoad = true;
             Clear();
         }
         #endregion

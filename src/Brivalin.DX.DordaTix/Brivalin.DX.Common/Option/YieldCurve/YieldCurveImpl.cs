@@ -419,6 +419,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         /// </summary>
         public void Clear()
         {
+            hasLoad = false;
             dicCurveProperty.Clear();
             dicCurveDatas.Clear();
             dicDatavalues.Clear();

@@ -219,7 +219,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
             funcIn.Type = "1";
             funcIn.Underlying = Volsurface.Pair;
-            funcIn.CalcDate = baseDate;
+            funcIn.CalcDate = DateTimeEx.ServerTime.ToString("yyyyMMdd");
             funcIn.Tenors = tenorList;
             List<FuncOut> funcOutsList = IFunc.CalcDate(funcIn);
 
