@@ -34,8 +34,9 @@ namespace Brivalin.DX.Common.Tests
             return rates.GetDiscountFactor(curve, D(Today), D(d));
         }
 
-        // zero curves IRO_USD and IRO_EUR (exponential, act/365); swaption cube IRO_SWPT: vols by expiry and strike offset,
-        // equal for both terms; cap surface IRO_CAP: 25% at 2%, 21% at 4%, whatever the maturity
+        // zero curves IRO_USD and IRO_EUR (exponential, act/365); swaption cubes IRO_SWPT and IRO_SWPT2 (OTM rows out of strike order,
+        // none at ATM in IRO_SWPT2): vols by expiry and strike offset, equal for both terms; cap surface IRO_CAP: 25% at 2%,
+        // 21% at 4%, 17% at 10%, whatever the maturity
         private IrOptionPricing Wire()
         {
             TableStore store = new TableStore();
@@ -45,19 +46,24 @@ namespace Brivalin.DX.Common.Tests
                 new CurvesRates { CurvesShortname = "IRO_USD", Tenor = "5Y", Zerorate = 4m }, new CurvesRates { CurvesShortname = "IRO_USD", Tenor = "10Y", Zerorate = 4.5m },
                 new CurvesRates { CurvesShortname = "IRO_EUR", Tenor = "1Y", Zerorate = 2m }, new CurvesRates { CurvesShortname = "IRO_EUR", Tenor = "10Y", Zerorate = 2.5m });
             store.Add("Irvolcube", new Irvolcube { VolcubeShortname = "IRO_SWPT", Currency = "USD" }, new Irvolcube { VolcubeShortname = "IRO_CAP", Currency = "USD" });
-            foreach (string term in new[] { "2Y", "5Y" })
-            {
-                store.Add("Irvolcubeatmswapmnuldata", new Irvolcubeatmswapmnuldata { VolcubeShortname = "IRO_SWPT", Tenor = "1Y", Term = term, Volatility = 0.30m },
-                    new Irvolcubeatmswapmnuldata { VolcubeShortname = "IRO_SWPT", Tenor = "2Y", Term = term, Volatility = 0.26m });
-                foreach (string expiry in new[] { "1Y", "2Y" })
-                    store.Add("Irvolcubeotmswapmnuldata", new Irvolcubeotmswapmnuldata { VolcubeShortname = "IRO_SWPT", Termxtenor = term + "X" + expiry, Rate = "-50bps", Volatility = 0.35m },
-                        new Irvolcubeotmswapmnuldata { VolcubeShortname = "IRO_SWPT", Termxtenor = term + "X" + expiry, Rate = "ATM", Volatility = 0.99m },
-                        new Irvolcubeotmswapmnuldata { VolcubeShortname = "IRO_SWPT", Termxtenor = term + "X" + expiry, Rate = "50bps", Volatility = 0.22m });
-            }
+            foreach (string cube in new[] { "IRO_SWPT", "IRO_SWPT2" })
+                foreach (string term in new[] { "2Y", "5Y" })
+                {
+                    store.Add("Irvolcubeatmswapmnuldata", new Irvolcubeatmswapmnuldata { VolcubeShortname = cube, Tenor = "1Y", Term = term, Volatility = 0.30m },
+                        new Irvolcubeatmswapmnuldata { VolcubeShortname = cube, Tenor = "2Y", Term = term, Volatility = 0.26m });
+                    foreach (string expiry in new[] { "1Y", "2Y" })
+                    {
+                        store.Add("Irvolcubeotmswapmnuldata", new Irvolcubeotmswapmnuldata { VolcubeShortname = cube, Termxtenor = term + "X" + expiry, Rate = "50bps", Volatility = 0.22m },
+                            new Irvolcubeotmswapmnuldata { VolcubeShortname = cube, Termxtenor = term + "X" + expiry, Rate = "-50bps", Volatility = 0.35m });
+                        if (cube == "IRO_SWPT")
+                            store.Add("Irvolcubeotmswapmnuldata", new Irvolcubeotmswapmnuldata { VolcubeShortname = cube, Termxtenor = term + "X" + expiry, Rate = "ATM", Volatility = 0.99m });
+                    }
+                }
             foreach (string tenor in new[] { "1Yr", "5Yr" })
                 store.Add("Irvolcubecapvolmnuldata", new Irvolcubecapvolmnuldata { VolcubeShortname = "IRO_CAP", Tenor = tenor, Rate = "0", Volatility = 0.23m },
                     new Irvolcubecapvolmnuldata { VolcubeShortname = "IRO_CAP", Tenor = tenor, Rate = "2", Volatility = 0.25m },
-                    new Irvolcubecapvolmnuldata { VolcubeShortname = "IRO_CAP", Tenor = tenor, Rate = "4", Volatility = 0.21m });
+                    new Irvolcubecapvolmnuldata { VolcubeShortname = "IRO_CAP", Tenor = tenor, Rate = "4", Volatility = 0.21m },
+                    new Irvolcubecapvolmnuldata { VolcubeShortname = "IRO_CAP", Tenor = tenor, Rate = "10", Volatility = 0.17m });
             rates = new FloatingRatesImpl { ICalender = Calendar, IFloatingRatesDALServer = store };
             rates.Load();
             IrOptionPricing pricing = new IrOptionPricing
@@ -161,13 +167,13 @@ namespace Brivalin.DX.Common.Tests
             Assert.Equal(usd - 1.1 * eur - 100, r.NPV, 6);
         }
 
-        // a 5-year annual swap from start, struck at ATM as IrOptionPricing reads it: (1 - DF(end)) / sum of DFs a year
+        // a 5-year annual swap from start, struck at ATM as IrOptionPricing reads it: (DF(start) - DF(end)) / sum of DFs a year
         private double Atm(IrArgument args, DateTime start)
         {
             List<DateTime> dates = Dates(start, 5, 1);
             args.SwapStart = D(start).ToString();
             args.SwapEnd = D(Add(start, "5Y")).ToString();
-            args.Strike = args.Leg1Coupon = (1 - DF("IRO_USD", dates[4])) / dates.Sum(d => DF("IRO_USD", d));
+            args.Strike = args.Leg1Coupon = (DF("IRO_USD", start) - DF("IRO_USD", dates[4])) / dates.Sum(d => DF("IRO_USD", d));
             return args.Strike;
         }
 
@@ -189,6 +195,9 @@ namespace Brivalin.DX.Common.Tests
             double annuity = Annuity("IRO_USD", start, dates);
             double forward = (DF("IRO_USD", start) - DF("IRO_USD", dates[4])) / annuity;
             Assert.Equal(annuity * Black(true, forward, atm, 0.26, Tau(Today, start)), r.P, 12);
+            // without an OTM row at ATM the cube's ATM slice still holds the ATM quotes
+            args.VolCube = "IRO_SWPT2";
+            Assert.Equal(0.26, pricing.Cal(args).ImpliedVol, 12);
 
             // 25 bps above ATM at a 1.5 year expiry: halfway in both directions
             args.Strike = Atm(args, Today.AddDays(548)) + 0.0025;
@@ -213,7 +222,8 @@ namespace Brivalin.DX.Common.Tests
             IrOptionPricing pricing = Wire();
             DateTime eff = Add(Today, "SPOT");
             List<DateTime> dates = Dates(eff, 12, 4);
-            double cap = pricing.Cal(CapFloor("Cap")).P, floor = pricing.Cal(CapFloor("Floor")).P;
+            IrArgument capArgs = CapFloor("Cap");
+            double cap = pricing.Cal(capArgs).P, floor = pricing.Cal(CapFloor("Floor")).P;
 
             // 23% at 3%, halfway between the 2% and 4% vols; caplet on (prev, d] fixes at prev
             double expected = 0;
@@ -225,6 +235,8 @@ namespace Brivalin.DX.Common.Tests
                 prev = d;
             }
             Assert.Equal(expected, cap, 12);
+            // the same deal priced again: its strike is still 3 (percent)
+            Assert.Equal(cap, pricing.Cal(capArgs).P, 12);
 
             IrArgument swap = Irs(4, 0.03, 0);
             swap.Fee = 0;
@@ -232,7 +244,7 @@ namespace Brivalin.DX.Common.Tests
         }
 
         [Fact]
-        public void NullArgsAnswerNullAndUnknownCubeLeavesPriceUnset()
+        public void NullArgsOrAFailureAnswerNullAndUnknownCubeLeavesPriceAndVolUnset()
         {
             IrOptionPricing pricing = Wire();
             Assert.Null(pricing.Cal(null));
@@ -241,7 +253,13 @@ namespace Brivalin.DX.Common.Tests
             cap.VolCube = "NONE";
             IrResult r = pricing.Cal(cap);
             Assert.Equal(0, r.P);
+            Assert.Equal(double.NaN, r.ImpliedVol);
             Assert.Equal(12, r.CashFlows.Count);
+            // quarterly: a quarter of a year's floating rate
+            Assert.Equal(rates.GetFloatingRate("IRO_USD", D(Today), int.Parse(r.CashFlows[0].PayDate)) * 1e6 / 4, r.CashFlows[0].NetPayments, 6);
+
+            cap.Leg1FwdCurve = "NONE";
+            Assert.Null(pricing.Cal(cap));
         }
     }
 }

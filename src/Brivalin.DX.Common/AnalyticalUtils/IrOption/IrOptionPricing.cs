@@ -146,7 +146,7 @@ namespace Brivalin.DX.Common.IrOption
             try
             {
                 result.ATMStrike = args.Strike;
-                result.ImpliedVol = random.NextDouble();
+                result.ImpliedVol = double.NaN;
                 if (args.Type.ToLower().Equals("swaption"))
                 {
                     //互换 （ATM 是tenor（期权期限）+term（互换期限）组成的，例如:2Y2Y等等 OTM是tenor（期权期限）组成的+rate组成，例如：10y -10bps）
@@ -172,6 +172,7 @@ namespace Brivalin.DX.Common.IrOption
             catch (Exception ex)
             {
                 Brivalin.Common.LogHelper.Error(ex);
+                return null;
             }
             Brivalin.Common.LogHelper.Info(Galvefen.Foundation.Message.MsgHelper.Serializer(result));
             return result;
@@ -223,12 +224,12 @@ namespace Brivalin.DX.Common.IrOption
                     cashFlow.PayDate = payDate.ToString("yyyyMMdd");
                     if ("receive".Equals(args.Leg1RP.ToLower()))
                     {
-                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentR += args.Leg1Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentP -= args.Leg1Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
@@ -252,12 +253,12 @@ namespace Brivalin.DX.Common.IrOption
                     var rate = FloatingRates.GetFloatingRate(args.Leg1FwdCurve, effective, int.Parse(payDateStr));
                     if ("receive".Equals(args.Leg2RP.ToLower()))
                     {
-                        cashFlow.PaymentR = rate * args.Leg1Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentR = rate * args.Leg1Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentR += args.Leg1Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -rate * args.Leg1Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentP = -rate * args.Leg1Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentP -= args.Leg1Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
@@ -349,7 +350,7 @@ namespace Brivalin.DX.Common.IrOption
                     cubeTerms.Add(GetYears(args.Leg1Ccy, term));
                 }
                 cubeTerms.Sort();
-                var volSurfaces = mapOtmSwap.GetT2(args.VolCube);
+                var volSurfaces = dicSwaption[args.VolCube];
                 //初始化Strikes数据字典
                 var otmRates = volSurfaces.Select(otm => otm.Rate).Distinct().ToList();
                 var cubeStrikes = new List<double>();
@@ -384,7 +385,7 @@ namespace Brivalin.DX.Common.IrOption
                         }
                     }
                 }
-                var atmPosition = otmRates.IndexOf("ATM");
+                var atmPosition = cubeStrikes.IndexOf(GetStrike("ATM"));
                 //init volCube
                 var ret = Galvefen.Fundation.Common.IRO.Swaption.initCubeData(cubeTerms.ToArray(), cubeTenors.ToArray(),
                      cubeStrikes.ToArray(), cubeDatas, atmPosition, "linear");
@@ -407,7 +408,7 @@ namespace Brivalin.DX.Common.IrOption
                 }
                 var annuity = DiscountFactors.Sum() / args.Leg1PayFreq;
 
-                var forward = (1 - DiscountFactors.Last()) / annuity;
+                var forward = (FloatingRates.GetDiscountFactor(args.Leg1DfCurve, baseDate, int.Parse(args.SwapStart)) - DiscountFactors.Last()) / annuity;
                 var expiry = DateExHelper.ParseExact(args.SwapStart);
                 var maturity = DateExHelper.ParseExact(args.SwapEnd);
                 var tExpiry = GetYears(expiry);
@@ -491,7 +492,7 @@ namespace Brivalin.DX.Common.IrOption
                     cashFlow.PayDate = item.endDay + "";
                     //互换远期利率，通过远期曲线中得到远期利率值
                     var rate = FloatingRates.GetFloatingRate(args.Leg1FwdCurve, baseDate, item.endDay);
-                    cashFlow.NetPayments = rate * args.Leg1Notional * args.Leg2PayFreq / 12;
+                    cashFlow.NetPayments = rate * args.Leg1Notional / args.Leg1PayFreq;
                     cashFlow.Discount = FloatingRates.GetDiscountFactor(args.Leg1DfCurve, baseDate, item.endDay);
                     cashFlow.PV = cashFlow.NetPayments * cashFlow.Discount;
                     cashFlows.Add(cashFlow);
@@ -534,7 +535,7 @@ namespace Brivalin.DX.Common.IrOption
                     }
                     rate_d[j] = capFloorDatas[j].Volatility1;
                 }
-                var rateDatas = datas.Where(data => data.Tenor == capFloorDatas[0].Tenor).OrderBy(o => o.Rate);
+                var rateDatas = datas.Where(data => data.Tenor == capFloorDatas[0].Tenor).OrderBy(o => o.Rate1);
                 double[] strikes = new double[rateDatas.Count() - 1];
                 j = 0;
                 foreach (var data in rateDatas)
@@ -582,12 +583,12 @@ namespace Brivalin.DX.Common.IrOption
                 }
 
                 //Interp sigma,波动率曲面输入的Strike的单位是百分数，需要进行归一化
-                args.Strike = args.Strike / 100;
+                var strike = args.Strike / 100;
                 List<double> sigma = new List<double>();
                 List<double> N = new List<double>();
                 List<double> P = new List<double>();
                 ret = Galvefen.Fundation.Common.IRO.CapFloor.SurfaceInterp(args.Leg1DfCurve,
-                        1, int.Parse(args.Leg1Effective), payTimes, args.Strike, ref sigma, ref N, ref P);
+                        1, int.Parse(args.Leg1Effective), payTimes, strike, ref sigma, ref N, ref P);
                 if (ret == -1)
                 {
                     Brivalin.Common.LogHelper.Warn($"CapFloor.SurfaceInterp failed,volCube:{args.VolCube}");
@@ -601,7 +602,12 @@ namespace Brivalin.DX.Common.IrOption
                 double price = 0.0f;
                 bool isCap = "cap".Equals(args.Type.ToLower());
                 ret = Galvefen.Fundation.Common.IRO.CapFloor.capfloorbyblk(args.Leg1DfCurve, isCap,
-                        int.Parse(args.Leg1Effective), payTimes, tmpVol, tmpN, args.Strike, tmpP, ref price, ref Gk);
+                        int.Parse(args.Leg1Effective), payTimes, tmpVol, tmpN, strike, tmpP, ref price, ref Gk);
+                if (ret == -1)
+                {
+                    Brivalin.Common.LogHelper.Warn($"CapFloor.capfloorbyblk failed,volCube:{args.VolCube}");
+                    return;
+                }
                 result.P = price;
             }
 
@@ -634,12 +640,12 @@ namespace Brivalin.DX.Common.IrOption
                     cashFlow.PayDate = payDate.ToString("yyyyMMdd");
                     if ("receive".Equals(args.Leg1RP.ToLower()))
                     {
-                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentR += args.Leg1Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentP -= args.Leg1Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
@@ -663,12 +669,12 @@ namespace Brivalin.DX.Common.IrOption
                     var rate = FloatingRates.GetFloatingRate(args.Leg2FwdCurve, effective, int.Parse(payDateStr));
                     if ("receive".Equals(args.Leg2RP.ToLower()))
                     {
-                        cashFlow.PaymentR = rate * args.Leg2Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentR = rate * args.Leg2Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentR += args.Leg2Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -rate * args.Leg2Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentP = -rate * args.Leg2Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentP -= args.Leg2Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
@@ -744,12 +750,12 @@ namespace Brivalin.DX.Common.IrOption
                     cashFlow.PayDate = payDate.ToString("yyyyMMdd");
                     if ("receive".Equals(args.Leg1RP.ToLower()))
                     {
-                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentR = args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentR += args.Leg1Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional * args.Leg1PayFreq / 12;
+                        cashFlow.PaymentP = -args.Leg1Coupon * args.Leg1Notional / args.Leg1PayFreq;
                         if (i == leg1Times - 1) cashFlow.PaymentP -= args.Leg1Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
@@ -773,12 +779,12 @@ namespace Brivalin.DX.Common.IrOption
                     var rate = FloatingRates.GetFloatingRate(args.Leg2FwdCurve, effective, int.Parse(payDateStr));
                     if ("receive".Equals(args.Leg2RP.ToLower()))
                     {
-                        cashFlow.PaymentR = rate * args.Leg2Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentR = rate * args.Leg2Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentR += args.Leg2Notional;
                     }
                     else
                     {
-                        cashFlow.PaymentP = -rate * args.Leg2Notional * args.Leg2PayFreq / 12;
+                        cashFlow.PaymentP = -rate * args.Leg2Notional / args.Leg2PayFreq;
                         if (i == leg2Times - 1) cashFlow.PaymentP -= args.Leg2Notional;
                     }
                     if (!mapCf.ContainsKey(cashFlow.PayDate))
