@@ -248,8 +248,8 @@ namespace Brivalin.DX.Common.Option
                 return false;
             }
             //quanto特殊直接查询外汇报价，USD/CNY   TWD  CNY  CNH  HKD  MXN  RUB  SEK  TRY  ZAR计算的外汇期权
-            string[] ls = args.Pair.Split('/', '.');
-            string quantoPair1 = string.Format("{0}/{1}", ls[1], args.QuantoCurrency);
+            string[] currencies = args.Pair.Split('/', '.');
+            string quantoPair1 = string.Format("{0}/{1}", currencies[1], args.QuantoCurrency);
             //此处考虑兑换汇率已输入情况
             if (double.IsNaN(args.ExchangeRate))
             {
@@ -261,7 +261,7 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    quantoPair1 = string.Format("{0}/{1}", args.QuantoCurrency, ls[1]);
+                    quantoPair1 = string.Format("{0}/{1}", args.QuantoCurrency, currencies[1]);
                     if (dicPair2Surface.ContainsT1(quantoPair1))
                     {
                         exchangeRate = GetSpotPrice(quantoPair1, args.DealDirection, args.Type, args.BankClient);
@@ -297,10 +297,10 @@ namespace Brivalin.DX.Common.Option
             //两两相关系数与币种方向未限制
             if (double.IsNaN(args.Correlation))
             {
-                string quantoPair2 = string.Format("{0}/{1}", ls[0], args.QuantoCurrency);
+                string quantoPair2 = string.Format("{0}/{1}", currencies[0], args.QuantoCurrency);
                 if (!dicPair2Surface.ContainsT1(quantoPair2))
                 {
-                    quantoPair2 = string.Format("{0}/{1}", args.QuantoCurrency, ls[0]);
+                    quantoPair2 = string.Format("{0}/{1}", args.QuantoCurrency, currencies[0]);
                 }
                 double quantoV = double.NaN;
                 if (dicPair2Surface.ContainsT1(quantoPair2))
@@ -1017,8 +1017,6 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    double d1 = result.XAxis[j];
-                    double d2 = result.XAxis[j + 1];
                     result.XAxis[j] = leg.H;
                     result.XAxis[j + 1] = leg.H + 0.0001;
                 }
@@ -1032,8 +1030,6 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    double d1 = result.XAxis[k];
-                    double d2 = result.XAxis[k + 1];
                     result.XAxis[k] = leg.L - 0.0001;
                     result.XAxis[k + 1] = leg.L;
                 }
@@ -1194,8 +1190,6 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    double d1 = result.XAxis[j];
-                    double d2 = result.XAxis[j + 1];
                     result.XAxis[j] = leg.H;
                     result.XAxis[j + 1] = leg.H + 0.0001;
                 }
@@ -1209,8 +1203,6 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    double d1 = result.XAxis[k];
-                    double d2 = result.XAxis[k + 1];
                     result.XAxis[k] = leg.L - 0.0001;
                     result.XAxis[k + 1] = leg.L;
                 }
@@ -1373,8 +1365,6 @@ namespace Brivalin.DX.Common.Option
                 }
                 else
                 {
-                    double d1 = result.XAxis[j];
-                    double d2 = result.XAxis[j + 1];
                     if (leg.H > leg.S)
                     {
                         result.XAxis[j] = leg.H;
@@ -1388,10 +1378,10 @@ namespace Brivalin.DX.Common.Option
                 }
             }
             List<FxArguments> paras = ConvertToArgs(payoffPo);
-            CalcBarrierStandardPayoff(paras[0], result);
+            CalcStandardBarrierPayoff(paras[0], result);
         }
 
-        private int CalcBarrierStandardPayoff(FxArguments paras, PayoffResult result)
+        private int CalcStandardBarrierPayoff(FxArguments paras, PayoffResult result)
         {
             if (result.DateAxis == null || result.XAxis == null)
             {
@@ -1672,10 +1662,10 @@ namespace Brivalin.DX.Common.Option
                 return;
             }
             FxArguments arg = args.Copy();
-            string quanto = dicPair2Surface.GetT2(args.Pair);
-            double vols = DateExHelper.Days2Year(args.TradeDate, args.ExpiryDate);
-            double vol_high = IVolSurface.GetImpliedVol(quanto, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeHigh, arg.TradeDate, arg.ExpiryDate, "S");
-            double vol_low = IVolSurface.GetImpliedVol(quanto, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeLow, arg.TradeDate, arg.ExpiryDate, "S");
+            string surfaceName = dicPair2Surface.GetT2(args.Pair);
+            double years = DateExHelper.Days2Year(args.TradeDate, args.ExpiryDate);
+            double vol_high = IVolSurface.GetImpliedVol(surfaceName, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeHigh, arg.TradeDate, arg.ExpiryDate, "S");
+            double vol_low = IVolSurface.GetImpliedVol(surfaceName, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeLow, arg.TradeDate, arg.ExpiryDate, "S");
             arg.K = strikeHigh;
             arg.V = vol_high;
             double value_high = CalPremium(arg) - args.P;
@@ -1693,7 +1683,7 @@ namespace Brivalin.DX.Common.Option
                 return;
             }
             double strikeMiddle = (strikeLow + strikeHigh)/2;
-            double vol_middle = IVolSurface.GetImpliedVol(quanto, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeMiddle, arg.TradeDate, arg.ExpiryDate, "S");
+            double vol_middle = IVolSurface.GetImpliedVol(surfaceName, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeMiddle, arg.TradeDate, arg.ExpiryDate, "S");
             arg.K = strikeMiddle;
             arg.V = vol_middle;
             double value = CalPremium(arg) - args.P;
@@ -1710,7 +1700,7 @@ namespace Brivalin.DX.Common.Option
                     value_low = value;
                 }
                 strikeMiddle = (strikeLow + strikeHigh)/2;
-                vol_middle = IVolSurface.GetImpliedVol(quanto, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeMiddle, arg.TradeDate, arg.ExpiryDate, "S");
+                vol_middle = IVolSurface.GetImpliedVol(surfaceName, arg.Pair, arg.S, arg.rd, arg.rf, DealDirection.Mid, arg.Type, strikeMiddle, arg.TradeDate, arg.ExpiryDate, "S");
                 arg.K = strikeMiddle;
                 arg.V = vol_middle;
                 value = CalPremium(arg) - args.P;
@@ -1839,7 +1829,7 @@ namespace Brivalin.DX.Common.Option
             PayoffPo payoffPo = new PayoffPo();
             if (fxoParam.NeedCalcPayoff)
             {
-                payoffPo.BankClient = fxoParam.BankClient.ToString() ?? "";
+                payoffPo.BankClient = fxoParam.BankClient.ToString();
                 payoffPo.ExpectDates = fxoParam.ExpectDates;
                 payoffPo.Pair = fxoParam.Legs?.FirstOrDefault()?.Pair;
                 payoffPo.minX = fxoParam.minX;
@@ -2075,7 +2065,7 @@ namespace Brivalin.DX.Common.Option
                 Pair = leg.Pair,
                 TradeDate = leg.TradeDate,//交易日,formate:yyyy-MM-dd
                 ExpiryDate = leg.ExpiryDate,//行权日,formate:yyyy-MM-dd
-                Type = leg.CallPut.ToString() ?? "",  //看涨看跌
+                Type = leg.CallPut.ToString(),  //看涨看跌
                 K = leg.K,//行权价
                 NotionalAmount = leg.NotionalAmount,//名义本金
                 DealDirection = leg.DealDirection,//买卖方向
