@@ -84,7 +84,7 @@ namespace Brivalin.DX.Common.Option {
                 legPNew.UNDERLYING = legP.Pair != null ? legP.Pair.Replace("/", "") : legP.Pair;
                 if (legP.SpotRate != null)
                     legPNew.SPOT = legP.SpotRate.Bid.ToString() + ":" + legP.SpotRate.Ask.ToString();
-                legPNew.SIDE = (legPNew.SIDE = DealDirection.DealOut.Equals(legP.DealDirection) ? "B" : "A");
+                legPNew.SIDE = DealDirection.DealOut.Equals(legP.DealDirection) ? "B" : "A";
                 legPNew.CALLPUT = legP.CallPut.ToString().Substring(0, 1);
                 legPNew.MATURITY = legP.ExpiryDate != null ? legP.ExpiryDate.Replace("/", "").Replace("-", "") : null;
                 legPNew.EXTYPE = ExType.American.Equals(legP.ExType) ? "A" : "E";
@@ -116,7 +116,7 @@ namespace Brivalin.DX.Common.Option {
                     legPNew.StartDate = legP.StartWindow;
                 legPNew.EndDate = legP.EndWindow;
 
-                legPNew.Barrier = legP.H.ToString()??"";
+                legPNew.Barrier = legP.H.ToString();
                 legPNew.BarrierDirection = legP.HDirection.Equals(BarrierDirection.Up)?"U":"D";
 
                 legPNew.Rebate = legP.Rebate.ToString();

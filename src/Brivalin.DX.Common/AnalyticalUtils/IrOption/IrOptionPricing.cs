@@ -55,13 +55,13 @@ namespace Brivalin.DX.Common.IrOption
         public void LoadConfig()
         {
             Galvefen.Foundation.Condition.Condition condition;
-            Galvefen.Foundation.Message.GalvefenMsg<List<Galvefen.Model.DX.Irvolcube>> msgLmeTerm;
+            Galvefen.Foundation.Message.GalvefenMsg<List<Galvefen.Model.DX.Irvolcube>> msgCube;
             condition = new Galvefen.Foundation.Condition.Condition();
             condition.TableName = "Irvolcube";
-            msgLmeTerm = IrvolcubeDALServer.Select(condition);
-            if (Brivalin.Common.WebServicesHelper.CheckResult(msgLmeTerm.Header) && msgLmeTerm.Body != null)
+            msgCube = IrvolcubeDALServer.Select(condition);
+            if (Brivalin.Common.WebServicesHelper.CheckResult(msgCube.Header) && msgCube.Body != null)
             {
-                foreach (var cube in msgLmeTerm.Body)
+                foreach (var cube in msgCube.Body)
                 {
                     mapCube.Add(cube.VolcubeShortname, cube);
                 }
@@ -378,7 +378,7 @@ namespace Brivalin.DX.Common.IrOption
                             {
                                 if (tenor.Equals(item.Tenor) && term.Equals(item.Term) && strike.Equals(item.Rate))
                                 {
-                                    data[i, j] = (double)double.Parse(item.Volatility.ToString());
+                                    data[i, j] = double.Parse(item.Volatility.ToString());
                                     break;
                                 }
                             }
@@ -525,7 +525,7 @@ namespace Brivalin.DX.Common.IrOption
                 //初始化波动率数据到数组中
                 var capFloorDatas = datas.Where(data => data.Rate == "0").OrderBy(o => o.MaturityDate).ToList();
                 int[] maturities = new int[capFloorDatas.Count];//对应的Tenor
-                double[] rate_d = new double[capFloorDatas.Count];
+                double[] atmVols = new double[capFloorDatas.Count];
                 int j = 0;
                 for (; j < capFloorDatas.Count; j++)
                 {
@@ -533,7 +533,7 @@ namespace Brivalin.DX.Common.IrOption
                     {
                         maturities[j] = int.Parse(capFloorDatas[j].MaturityDate);
                     }
-                    rate_d[j] = capFloorDatas[j].Volatility1;
+                    atmVols[j] = capFloorDatas[j].Volatility1;
                 }
                 var rateDatas = datas.Where(data => data.Tenor == capFloorDatas[0].Tenor).OrderBy(o => o.Rate1);
                 double[] strikes = new double[rateDatas.Count() - 1];
@@ -564,7 +564,7 @@ namespace Brivalin.DX.Common.IrOption
                 }
 
                 //init volCube
-                var ret = Galvefen.Fundation.Common.IRO.CapFloor.initSurfaceData(maturities, vols, strikes, rate_d);
+                var ret = Galvefen.Fundation.Common.IRO.CapFloor.initSurfaceData(maturities, vols, strikes, atmVols);
                 if (ret == -1)
                 {
                     Brivalin.Common.LogHelper.Warn($"CapFloor.initSurfaceData failed,volCube:{args.VolCube}");
@@ -802,8 +802,7 @@ namespace Brivalin.DX.Common.IrOption
         }
         private void CalIrs2(IrArgument args, IrResult result)
         {
-            var args2 = ConvertTo(args);
-            result.CashFlows = CalCashFlow(args2);
+            result.CashFlows = CalCashFlow(ConvertTo(args));
         }
         private class CashFlowArg
         {
@@ -996,8 +995,7 @@ namespace Brivalin.DX.Common.IrOption
                 item.NetPayments = item.PaymentR + item.PaymentP;
                 item.PV = item.NetPayments * item.Discount;
             }
-            var list = mapCf.Values.OrderBy(o => o.PayDate).ToList();
-            return list;
+            return mapCf.Values.OrderBy(o => o.PayDate).ToList();
         }
 
         private Dictionary<string, List<CapFloorData>> dicCapFloor = new Dictionary<string, List<CapFloorData>>();

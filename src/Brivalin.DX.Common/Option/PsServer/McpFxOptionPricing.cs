@@ -21,8 +21,8 @@ namespace Brivalin.DX.Common.Option
 
         public override FXOResult CalcPrice(FXOParam fxoParam)
         {
-            var tRFXOParam = new TRFXOParam();
-            tRFXOParam.REQUESTDATALIST = new List<TRResuset>();
+            var trParam = new TRFXOParam();
+            trParam.REQUESTDATALIST = new List<TRResuset>();
             var trResuset = new TRResuset();
             trResuset.OptionId = fxoParam.Id;
             trResuset.FIELD = string.IsNullOrEmpty(fxoParam.Field) ? "M" : fxoParam.Field.Substring(0, 1);
@@ -127,10 +127,10 @@ namespace Brivalin.DX.Common.Option
                 trResuset.OPTIONLIST.Add(legParam);
                 legNum += 1;
             }
-            tRFXOParam.REQUESTDATALIST.Add(trResuset);
+            trParam.REQUESTDATALIST.Add(trResuset);
 
 
-            var resp = IPsSvrDALServer.RequestPricing(tRFXOParam);
+            var resp = IPsSvrDALServer.RequestPricing(trParam);
             var fxoResult = new FXOResult();
             if (resp.Body != null)
             {
