@@ -19,10 +19,10 @@ namespace Brivalin.DX.Common.BaseData
             };
             cp.AndCondition("Location", "PINGO", ConditionOperator.Equal);
             cp.AndCondition("Replicatedupdate", "R", ConditionOperator.Equal);
-            var pairquotesResults = IPointsDALServer.Select(cp);
-            if (WebServicesHelper.CheckResult(pairquotesResults.Header, false) && pairquotesResults.Body != null)
+            var pointsResults = IPointsDALServer.Select(cp);
+            if (WebServicesHelper.CheckResult(pointsResults.Header, false) && pointsResults.Body != null)
             {
-                foreach (Points item in pairquotesResults.Body)
+                foreach (Points item in pointsResults.Body)
                 {
                     if (!dicPairPoints.ContainsKey(item.Pair))
                         dicPairPoints.Add(item.Pair, new List<Points>());

@@ -230,8 +230,8 @@ namespace Brivalin.DX.Common.Option.HisVolCurve
 
             if (dicHisData.ContainsKey(arg.FuturesCodeShortname))
             {
-                List<Futureshistdata> newCodes = dicHisData[arg.FuturesCodeShortname];
-                foreach (Futureshistdata item in newCodes)
+                List<Futureshistdata> hisData = dicHisData[arg.FuturesCodeShortname];
+                foreach (Futureshistdata item in hisData)
                 {
                     string date = GetDate(item.Pricedate);
                     if (!string.IsNullOrEmpty(date))

@@ -60,11 +60,11 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         {
                 try
                 {
-                    List<Adbchoicesvalues> adbr=IAdbChoices.GetAdbchoicesvalues("DXPriceField");
+                    List<Adbchoicesvalues> priceFields=IAdbChoices.GetAdbchoicesvalues("DXPriceField");
                     List<Adbchoicesvalues> Month = IAdbChoices.GetAdbchoicesvalues("Month_Code");
-                    if (adbr.Count>0)
+                    if (priceFields.Count>0)
                     {
-                        foreach (Adbchoicesvalues item in adbr)
+                        foreach (Adbchoicesvalues item in priceFields)
                         {
                             fieldMap.Add(item.Internalvalue, item.Itemdisplayname);
 
@@ -133,7 +133,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
                                 MdtMap = new BidirectionalMapping<string, string>();
 
-                                GetTDate1(item.Currencies);
+                                LoadStartDates(item.Currencies);
 
                                 List<string> tenors = curveval.Select(po => po.Term).Distinct().ToList();
                                 
@@ -149,12 +149,12 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                                 foreach (FuncOut item1 in lst)
                                 {
                                     if(!MdtMap.ContainsT1(item1.Tenor))
-                                        MdtMap.Add(item1.Tenor, FormartDate(item1.Maturity));
+                                        MdtMap.Add(item1.Tenor, FormatDate(item1.Maturity));
                                 }
 
-                                GetTDate2("ON","T+0",item.Currencies);
-                                GetTDate2("TN", "T+1", item.Currencies);
-                                GetTDate2("SN", startdate, item.Currencies);
+                                SetShortTenorMaturity("ON","T+0",item.Currencies);
+                                SetShortTenorMaturity("TN", "T+1", item.Currencies);
+                                SetShortTenorMaturity("SN", startdate, item.Currencies);
 
 
                                 
@@ -181,7 +181,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
         private List<DxYieldcurveCurvedata> GetDicCurvedata(string curvesShortname)
         {
-            List<DxYieldcurveCurvedata> dxYieldcurvePropertys = new List<DxYieldcurveCurvedata>();
+            List<DxYieldcurveCurvedata> curvedatas = new List<DxYieldcurveCurvedata>();
             Condition c = new Condition();
 
             c.TableName = typeof(DxYieldcurveCurvedata).Name;
@@ -202,8 +202,8 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                          return false;
                      }).ToList();
 
-                    BidirectionalMapping<string, string> MdtMap = new BidirectionalMapping<string, string>();
-                    MdtMap=dicMdt.GetValueOrDefault(item.CurvesShortname, MdtMap);
+                    BidirectionalMapping<string, string> mdtMap = new BidirectionalMapping<string, string>();
+                    mdtMap=dicMdt.GetValueOrDefault(item.CurvesShortname, mdtMap);
 
                     if (curveval.Count>0)
                     {
@@ -211,24 +211,24 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                         item.Bid = curveval[0].Bid.HasValue ? curveval[0].Bid.Value : decimal.Zero;
                         item.Mid = (item.Ask + item.Bid)/2;
 
-                        if (item.Term != null&& MdtMap.ContainsT1(item.Term)) 
-                            if (!string.IsNullOrEmpty(MdtMap.GetT2(item.Term)))
-                                item.Maturitydate = MdtMap.GetT2(item.Term);
+                        if (item.Term != null&& mdtMap.ContainsT1(item.Term)) 
+                            if (!string.IsNullOrEmpty(mdtMap.GetT2(item.Term)))
+                                item.Maturitydate = mdtMap.GetT2(item.Term);
                     }
-                    dxYieldcurvePropertys.Add(item);
+                    curvedatas.Add(item);
                 }
             }
-            return dxYieldcurvePropertys;
+            return curvedatas;
         }
 
-        private void GetTDate1(string pair)
+        private void LoadStartDates(string pair)
         {
-            string[] t = new string[3] { "0WD", "1WD", "2WD" };
+            string[] tenors = new string[3] { "0WD", "1WD", "2WD" };
             FuncIn fn = new FuncIn();
             fn.Type = "2";
             fn.Underlying = pair;
             fn.CalcDate = baseDate;
-            fn.Tenors = t.ToList();
+            fn.Tenors = tenors.ToList();
             List<FuncOut> lst = ICalender.CalcDate(fn);
             sdateconvMap = new BidirectionalMapping<string, string>();
 
@@ -252,29 +252,29 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
             }
         }
-        private void GetTDate2(string tenor, string T,string pair)
+        private void SetShortTenorMaturity(string tenor, string startConvention,string pair)
         {
-            string[] t = new string[1] { "1WD" };
+            string[] tenors = new string[1] { "1WD" };
             FuncIn fn = new FuncIn();
             fn.Type = "2";
             fn.Underlying = pair;
-            fn.CalcDate = sdateconvMap.GetT2(T);
-            fn.Tenors = t.ToList();
+            fn.CalcDate = sdateconvMap.GetT2(startConvention);
+            fn.Tenors = tenors.ToList();
             List<FuncOut> lst = ICalender.CalcDate(fn);
 
             foreach (FuncOut item in lst)
             {
                 if(!MdtMap.ContainsT1(tenor))
-                    MdtMap.Add(tenor, FormartDate(item.Maturity));
+                    MdtMap.Add(tenor, FormatDate(item.Maturity));
                 else
                 {
                     MdtMap.RemoveByT1(tenor);
-                    MdtMap.Add(tenor, FormartDate(item.Maturity));
+                    MdtMap.Add(tenor, FormatDate(item.Maturity));
                 }
             }
         }
 
-        private string FormartDate(string Maturity)
+        private string FormatDate(string Maturity)
         {
             string maturity = "";
             if (!string.IsNullOrEmpty(Maturity))
@@ -373,7 +373,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
         public List<YieldCurveOut> GetCurveData(DxYieldcurveProperty curves, List<DxYieldcurveCurvedata> list, int[] inputDates)
         {
-            List<YieldCurveOut> dates = new List<YieldCurveOut>();
+            List<YieldCurveOut> res = new List<YieldCurveOut>();
 
             YieldCurveRequest req = new YieldCurveRequest();
             req.SHORTNAME = curves.CurvesShortname.Replace("+","%2B");
@@ -423,22 +423,22 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                 req.SOLVERLIST.Add(solverData);
             }
 
-            GalvefenMsg<List<YieldCurveReply>> msg1 = IPsSvrDALServer.RequestYieldCurve(req);
+            GalvefenMsg<List<YieldCurveReply>> msg = IPsSvrDALServer.RequestYieldCurve(req);
 
-            if (msg1 != null && WebServicesHelper.CheckResult(msg1.Header) && msg1.Body != null)
+            if (msg != null && WebServicesHelper.CheckResult(msg.Header) && msg.Body != null)
             {
-                foreach (YieldCurveReply item in msg1.Body)
+                foreach (YieldCurveReply item in msg.Body)
                 {
                     YieldCurveOut yield = new YieldCurveOut();
                     yield.Maturity = item.MATURITY;
                     yield.ZeroRate = Convert(item.ZERORATE);
                     yield.ForwardRate = Convert(item.FWDRATE);
                     yield.DiscountFactor = Convert(item.Dfrate);
-                    dates.Add(yield);
+                    res.Add(yield);
                 }
             }
 
-            return dates;
+            return res;
         }
 
         private double Convert(decimal? source)

@@ -62,11 +62,11 @@ namespace Brivalin.DX.Common.Option.YieldCurve
             GalvefenMsg<List<DxYieldcurveDatavalues>> resp1 = IYieldcurveDatavaluesDALServer.Select(cond1);
             if (WebServicesHelper.CheckResult(resp1.Header, false) && resp1.Body != null)
             {
-                foreach (DxYieldcurveDatavalues vol in resp1.Body)
+                foreach (DxYieldcurveDatavalues dataValues in resp1.Body)
                 {
-                    if (!string.IsNullOrEmpty(vol.DatakeysShortname) && !dicDatavalues.ContainsKey(vol.DatakeysShortname))
+                    if (!string.IsNullOrEmpty(dataValues.DatakeysShortname) && !dicDatavalues.ContainsKey(dataValues.DatakeysShortname))
                     {
-                        dicDatavalues.Add(vol.DatakeysShortname, vol);
+                        dicDatavalues.Add(dataValues.DatakeysShortname, dataValues);
                     }
                 }
             }
@@ -176,25 +176,25 @@ namespace Brivalin.DX.Common.Option.YieldCurve
 
             List<strInstrument> strInsts = new List<strInstrument>();
 
-            foreach (DxYieldcurveCurvedata vol in list)
+            foreach (DxYieldcurveCurvedata curveData in list)
             {
-                if (string.IsNullOrEmpty(vol.Term)) continue;
+                if (string.IsNullOrEmpty(curveData.Term)) continue;
 
                 strInstrument strIns = new strInstrument();
-                switch (vol.Curvetype)
+                switch (curveData.Curvetype)
                 {
                     case "1"://1-GC货币市场回购
                     case "2"://2-SHIBOR
                         strIns.InstrumentType = "deposit";
-                        strIns.Basis = string.IsNullOrEmpty(vol.Daycount) ? 2 : GetBasis(vol.Daycount);
+                        strIns.Basis = string.IsNullOrEmpty(curveData.Daycount) ? 2 : GetBasis(curveData.Daycount);
                         strIns.Period = 0;
                         strIns.SettleDate = settleDate; 
-                        strIns.MaturityDate = GetValueDate(curves.Currencies, vol.Term); 
+                        strIns.MaturityDate = GetValueDate(curves.Currencies, curveData.Term); 
                         break;
                     case "3"://1-合约月（与交割日配合）/2-合约月（你代我算）/3-IMM（独立匹配）
                         strIns.InstrumentType = "futures";
-                        strIns.Basis = string.IsNullOrEmpty(vol.Daycount) ? 2 : GetBasis(vol.Daycount);
-                        string strTimeUnit = vol.Term.Replace("M","").Replace("m","");
+                        strIns.Basis = string.IsNullOrEmpty(curveData.Daycount) ? 2 : GetBasis(curveData.Daycount);
+                        string strTimeUnit = curveData.Term.Replace("M","").Replace("m","");
                         int dTimeUnit = 0;
                         if (int.TryParse(strTimeUnit, out dTimeUnit))
                         {
@@ -206,7 +206,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                         }
                         strIns.SettleDate = settleDate;
                         DateTime dt = new DateTime();
-                        strIns.MaturityDate = DateExHelper.TryParseExact(vol.Maturitydate, out dt) ? int.Parse(dt.ToString("yyyyMMdd")) : 0;
+                        strIns.MaturityDate = DateExHelper.TryParseExact(curveData.Maturitydate, out dt) ? int.Parse(dt.ToString("yyyyMMdd")) : 0;
                         if ("Y".Equals(curves.IrfConvexityadj))
                         {
                             strIns.ConvexityAdjustment = curves.IrfMrf.HasValue ? (double)curves.IrfMrf.Value : 0.03;
@@ -214,13 +214,13 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                         break;
                     case "5"://5-FRA
                         strIns.InstrumentType = "fra";
-                        strIns.Basis = string.IsNullOrEmpty(vol.Daycount) ? 2 : GetBasis(vol.Daycount); 
+                        strIns.Basis = string.IsNullOrEmpty(curveData.Daycount) ? 2 : GetBasis(curveData.Daycount); 
                         strIns.Period = 4;
-                        string[] h = vol.Term.Split('X','x');
-                        if (h.Length == 2)
+                        string[] fraMonths = curveData.Term.Split('X','x');
+                        if (fraMonths.Length == 2)
                         {
-                            strIns.SettleDate = GetValueDate(curves.Currencies,h[0]+"M");
-                            strIns.MaturityDate = GetValueDate(curves.Currencies,h[1]+"M");
+                            strIns.SettleDate = GetValueDate(curves.Currencies,fraMonths[0]+"M");
+                            strIns.MaturityDate = GetValueDate(curves.Currencies,fraMonths[1]+"M");
                         }
                         else
                         {
@@ -230,17 +230,17 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                         break;
                     case "6"://6-Swap
                         strIns.InstrumentType = "swap";
-                        strIns.Basis = string.IsNullOrEmpty(vol.Daycount) ? 2 : GetBasis(vol.Daycount);
+                        strIns.Basis = string.IsNullOrEmpty(curveData.Daycount) ? 2 : GetBasis(curveData.Daycount);
                         strIns.Period = 2;
                         strIns.SettleDate = settleDate;
-                        strIns.MaturityDate = GetValueDate(curves.Currencies, vol.Term);
+                        strIns.MaturityDate = GetValueDate(curves.Currencies, curveData.Term);
                         break;
                     case "7"://7-Link Bond
                         strIns.InstrumentType = "bond";
-                        strIns.Basis = string.IsNullOrEmpty(vol.Daycount) ? 0 : GetBasis(vol.Daycount);
+                        strIns.Basis = string.IsNullOrEmpty(curveData.Daycount) ? 0 : GetBasis(curveData.Daycount);
                         strIns.Period = 2;
                         strIns.SettleDate = settleDate;
-                        strIns.MaturityDate = GetValueDate(curves.Currencies, vol.Term);
+                        strIns.MaturityDate = GetValueDate(curves.Currencies, curveData.Term);
                         break;
                     default: 
                         break;
@@ -252,20 +252,20 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                     continue;
                 }
 
-                if (dicDatavalues.ContainsKey(vol.DatakeysShortname))
+                if (dicDatavalues.ContainsKey(curveData.DatakeysShortname))
                 {
-                    DxYieldcurveDatavalues vol_values = dicDatavalues[vol.DatakeysShortname];
+                    DxYieldcurveDatavalues dataValues = dicDatavalues[curveData.DatakeysShortname];
                     strIns.Rate = curves.Curveside switch
                     {
-                        "Bid" => vol_values.Bid == null ? double.NaN : (double)vol_values.Bid,
-                        "Ask" => vol_values.Ask == null ? double.NaN : (double)vol_values.Ask,
-                        _ => vol_values.Rate == null ? double.NaN : (double)vol_values.Rate,
+                        "Bid" => dataValues.Bid == null ? double.NaN : (double)dataValues.Bid,
+                        "Ask" => dataValues.Ask == null ? double.NaN : (double)dataValues.Ask,
+                        _ => dataValues.Rate == null ? double.NaN : (double)dataValues.Rate,
                     };
-                    if ("7".Equals(vol.Curvetype))//利率债有Couponrate
+                    if ("7".Equals(curveData.Curvetype))//利率债有Couponrate
                     {
-                        strIns.CouponRate = vol_values.CouponRate == null ? double.NaN : (double)vol_values.CouponRate/100;
+                        strIns.CouponRate = dataValues.CouponRate == null ? double.NaN : (double)dataValues.CouponRate/100;
                     }
-                    else if ("1".Equals(vol.Curvetype) || "2".Equals(vol.Curvetype) || "5".Equals(vol.Curvetype) || "6".Equals(vol.Curvetype))
+                    else if ("1".Equals(curveData.Curvetype) || "2".Equals(curveData.Curvetype) || "5".Equals(curveData.Curvetype) || "6".Equals(curveData.Curvetype))
                     {
                         //因bootstrap算完插值，直接返回这个Rate
                         strIns.Rate = strIns.Rate / 100;
@@ -384,12 +384,12 @@ namespace Brivalin.DX.Common.Option.YieldCurve
         /// <returns></returns>
         public double[] GetZeroRates(string curveShortName, int[] inputDates)
         {
-            double[] d =  IrDataCurve.Instance().GetZeroRates(curveShortName, inputDates);
-            for (var i = 0; i < d.Length; i++)
+            double[] zeroRates =  IrDataCurve.Instance().GetZeroRates(curveShortName, inputDates);
+            for (var i = 0; i < zeroRates.Length; i++)
             {
-                if (!double.IsNaN(d[i])) d[i] = d[i] * 100;
+                if (!double.IsNaN(zeroRates[i])) zeroRates[i] = zeroRates[i] * 100;
             }
-            return d;
+            return zeroRates;
         }
 
         /// <summary>
