@@ -82,8 +82,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 try
                 {
                     TennorInfo comparedData = obj as TennorInfo;
-                    int returnValue = days.CompareTo(comparedData.days);
-                    return returnValue;
+                    return days.CompareTo(comparedData.days);
                 }
                 catch (Exception ex)
                 {
@@ -257,27 +256,27 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 {
                     var day = dicTenor.GetAllT2().Min();
                     var minTenor = dicTenor.GetT1(day);//短期的波动率
-                    var vol0 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.ATM);
-                    var vol25 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.RR10);
-                    var vol75 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.BF10);
-                    var volPut = vol0 + vol75 + vol25 / 2;
-                    var volCall = vol0 + vol75 - vol25 / 2;
+                    var atm = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.ATM);
+                    var rr10 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.RR10);
+                    var bf10 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.BF10);
+                    var p10_call = atm + bf10 + rr10 / 2;
+                    var p10_put = atm + bf10 - rr10 / 2;
                     if (double.IsNaN(S))
                     {
                         S = GetSpotRate(pair, dealDirection, callputFlag);
                     }
-                    double callCurveRate = 0;
-                    double putCurveRate = 0;
+                    double rf = 0;
+                    double rd = 0;
                     if (dicVolsurface.ContainsT1(shortName))
                     {
                         var volsurface = dicVolsurface.GetT2(shortName);
-                        var baseDate = Convert.ToInt32(Calender.AdvanceDateSimple(pair, bDate, minTenor, 1).ToString("yyyyMMdd"));
-                        callCurveRate = GetInterestRate(volsurface.Ccy1depocurve, bDate, baseDate);
-                        putCurveRate = GetInterestRate(volsurface.Ccy2depocurve, bDate, baseDate);
+                        var calDate = Convert.ToInt32(Calender.AdvanceDateSimple(pair, bDate, minTenor, 1).ToString("yyyyMMdd"));
+                        rf = GetInterestRate(volsurface.Ccy1depocurve, bDate, calDate);
+                        rd = GetInterestRate(volsurface.Ccy2depocurve, bDate, calDate);
                     }
-                    var x = DateExHelper.Days2Year(day);
-                    minK = MathExHelper.CalStrikeByDelta(-1, S, -0.1, putCurveRate, callCurveRate, volCall, x);
-                    maxK = MathExHelper.CalStrikeByDelta(1, S, 0.1, putCurveRate, callCurveRate, volPut, x);
+                    var t = DateExHelper.Days2Year(day);
+                    minK = MathExHelper.CalStrikeByDelta(-1, S, -0.1, rd, rf, p10_put, t);
+                    maxK = MathExHelper.CalStrikeByDelta(1, S, 0.1, rd, rf, p10_call, t);
                     result = 0;
                 }
                 catch (Exception ex)
@@ -317,12 +316,12 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 {
                     if ("B".Equals(entry.BySlDrc_Cd))
                     {
-                        priceBid = Convert.ToDouble(entry.Ofr_Prc.ToString() ?? "");
+                        priceBid = Convert.ToDouble(entry.Ofr_Prc.ToString());
                     }
                     else
                     if ("S".Equals(entry.BySlDrc_Cd))
                     {
-                        priceOffer = Convert.ToDouble(entry.Ofr_Prc.ToString() ?? "");
+                        priceOffer = Convert.ToDouble(entry.Ofr_Prc.ToString());
                     }
                 }
                 spotPrice = RuleHelper.GetSpotPrice(dealDirection, callPutFlag, priceBid, priceOffer);
@@ -532,12 +531,11 @@ namespace Brivalin.DX.Common.Option.VolSurface
             //如果不符合要求，则过滤
             if (dicVolsurface.ContainsT1(shortName))
             {
-                DxVolsurface volsurface = dicVolsurface.GetT2(shortName);
                 
-                var impliedVlist = dicShortname2TenorMarket.GetT2(shortName);
-                if (impliedVlist != null)
+                var tenorPriceTerms = dicShortname2TenorMarket.GetT2(shortName);
+                if (tenorPriceTerms != null)
                 {
-                    foreach (var kv in impliedVlist)
+                    foreach (var kv in tenorPriceTerms)
                     {
                         if (kv.Value.Count == 5)
                         {
@@ -556,12 +554,11 @@ namespace Brivalin.DX.Common.Option.VolSurface
             //获取每个maturityclasses的值
             if (dicVolsurface.ContainsT1(shortName))
             {
-                DxVolsurface volsurface = dicVolsurface.GetT2(shortName);
 
-                var impliedVlist = dicShortname2TenorMarket.GetT2(shortName);
-                if (impliedVlist != null)
+                var tenorPriceTerms = dicShortname2TenorMarket.GetT2(shortName);
+                if (tenorPriceTerms != null)
                 {
-                    foreach (var kv in impliedVlist)
+                    foreach (var kv in tenorPriceTerms)
                     {
                         result.Add(kv.Key);
                     }

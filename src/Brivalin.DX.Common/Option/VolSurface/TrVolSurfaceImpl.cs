@@ -7,7 +7,6 @@ using Galvefen.DAL.Interface.Pricing;
 using Galvefen.Foundation.Common.FxOptionPricing.Model;
 using Galvefen.Foundation.Message;
 using Galvefen.Foundation.Utils;
-using Galvefen.Model.DataManager.StaticData;
 using Galvefen.Model.DX;
 using Galvefen.Model.DX.PeSvr;
 using Brivalin.Common;
@@ -70,10 +69,10 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
             svrRequest.INTERPSPACE = surfaceInput.DxVolsurface.Termspace;
 
-            svrRequest.Cutofftime = ((FxoRefMkt)surfaceInput.DxVolsurface).CutoffTime;
-            svrRequest.Cutofftimezone = ((FxoRefMkt)surfaceInput.DxVolsurface).TimeZone.Replace("+", "%2B");
-            svrRequest.Endofdaytime = ((FxoRefMkt)surfaceInput.DxVolsurface).EndofDaytime;
-            svrRequest.Endofdaytimezone = ((FxoRefMkt)surfaceInput.DxVolsurface).EndofDaytimeZone.Replace("+", "%2B");
+            svrRequest.Cutofftime = surfaceInput.DxVolsurface.CutoffTime;
+            svrRequest.Cutofftimezone = surfaceInput.DxVolsurface.TimeZone.Replace("+", "%2B");
+            svrRequest.Endofdaytime = surfaceInput.DxVolsurface.EndofDaytime;
+            svrRequest.Endofdaytimezone = surfaceInput.DxVolsurface.EndofDaytimeZone.Replace("+", "%2B");
             svrRequest.Endofdayshift = surfaceInput.DxVolsurface.Endofdayshift;
             svrRequest.OPTIONDATECONVENTION = surfaceInput.DxVolsurface.Optiondateconvention;
             svrRequest.EXPIRYCALENDAR = surfaceInput.DxVolsurface.Expirycalendar;

@@ -142,12 +142,12 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 if (this.dicVolsurface.ContainsT1(surfaceInput.shortName))
                 {
                     Galvefen.Model.DX.DxVolsurface dx = this.dicVolsurface.GetT2(surfaceInput.shortName);
-                    rd = GetInterestRate(dx.Ccy1depocurve, this.bDate, int.Parse(tennorInfo.valDate));
-                    rf = GetInterestRate(dx.Ccy2depocurve, this.bDate, int.Parse(tennorInfo.valDate));
+                    rf = GetInterestRate(dx.Ccy1depocurve, this.bDate, int.Parse(tennorInfo.valDate));
+                    rd = GetInterestRate(dx.Ccy2depocurve, this.bDate, int.Parse(tennorInfo.valDate));
                 }
-                double fwdRate = MathExHelper.CalFwdRate(surfaceInput.S, rf, rd, this.bDate.ToString() ?? "", tennorInfo.valDate);
+                double fwdRate = MathExHelper.CalFwdRate(surfaceInput.S, rd, rf, this.bDate.ToString(), tennorInfo.valDate);
 
-                double[] impliedVols = GetImpliedVol4C(surfaceInput.shortName, surfaceInput.pair, fwdRate, rf, rd, surfaceInput.dealDirection, surfaceInput.CallPutFlag, surfaceInput.interpolation, surfaceInput.xAxis, tennorInfo.days, surfaceInput.stickyRule);
+                double[] impliedVols = GetImpliedVol4C(surfaceInput.shortName, surfaceInput.pair, fwdRate, rd, rf, surfaceInput.dealDirection, surfaceInput.CallPutFlag, surfaceInput.interpolation, surfaceInput.xAxis, tennorInfo.days, surfaceInput.stickyRule);
 
                 for (int xIndex = 0; xIndex < surfaceInput.xAxis.Length; xIndex++)
                 {
@@ -183,7 +183,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 return impliedVols;
             }
 
-            BidirectionalMapping<string, int> dicTemp = new BidirectionalMapping<string, int>();
+            BidirectionalMapping<string, int> dicTenor = new BidirectionalMapping<string, int>();
             List<int> listNewDays = new List<int>();
             foreach (string tenor in listTenors)
             {
@@ -191,7 +191,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
                 if (!listNewDays.Contains(d)) listNewDays.Add(d);
 
-                dicTemp.Add(tenor, d);
+                dicTenor.Add(tenor, d);
             }
             listNewDays.Sort();
 
@@ -263,8 +263,8 @@ namespace Brivalin.DX.Common.Option.VolSurface
             double[] vs = new double[5];
             if (listNewDays.Contains(day))
             {
-                string s = dicTemp.GetT1(day);
-                vs = this.GetVs(shortName, s, dealDirection, callputFlag);
+                string tenor = dicTenor.GetT1(day);
+                vs = this.GetVs(shortName, tenor, dealDirection, callputFlag);
 
 
             }
@@ -274,7 +274,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
                 for (int i = 0; i < listNewDays.Count; i++)
                 {
-                    string tenor = dicTemp.GetT1(listNewDays[i]);
+                    string tenor = dicTenor.GetT1(listNewDays[i]);
                     double[] volItem = this.GetVs(shortName, tenor, dealDirection, callputFlag);
 
 
@@ -296,16 +296,16 @@ namespace Brivalin.DX.Common.Option.VolSurface
                     if (!double.TryParse(dx.Weekendwf, out dWeightWe)) dWeightWe = 0;
                     if (!double.TryParse(dx.Holidaywf, out dWeightHday)) dWeightHday = 0;
 
-                    List<Galvefen.Model.DX.DxVolsurfacewf> strAdtArray = this.dicVolsurfacewf.GetT2(shortName);
-                    if (strAdtArray != null && strAdtArray.Count > 0)
+                    List<Galvefen.Model.DX.DxVolsurfacewf> wfList = this.dicVolsurfacewf.GetT2(shortName);
+                    if (wfList != null && wfList.Count > 0)
                     {
-                        strDateArray = new Galvefen.Foundation.Common.Option.VolSurface.VolSurface.strDateWeigth[strAdtArray.Count];
-                        for (int i = 0; i < strAdtArray.Count; i++)
+                        strDateArray = new Galvefen.Foundation.Common.Option.VolSurface.VolSurface.strDateWeigth[wfList.Count];
+                        for (int i = 0; i < wfList.Count; i++)
                         {
                             int n;
-                            if (int.TryParse(strAdtArray[i].Maturitydate, out n)) strDateArray[i].nDate = n;
+                            if (int.TryParse(wfList[i].Maturitydate, out n)) strDateArray[i].nDate = n;
                             double d;
-                            if (double.TryParse(strAdtArray[i].Weightfactor, out d)) strDateArray[i].dWeight = d;
+                            if (double.TryParse(wfList[i].Weightfactor, out d)) strDateArray[i].dWeight = d;
                         }
 
                     }
@@ -407,8 +407,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
         {
             DateTime valdate = Calender.AdvanceDateSimple(pair, this.bDate, tenor, 1);
 
-            int days = (valdate - DateTimeEx.ServerTime.Date).Days;
-            return days;
+            return (valdate - DateTimeEx.ServerTime.Date).Days;
 
         }
 
@@ -448,26 +447,26 @@ namespace Brivalin.DX.Common.Option.VolSurface
 
             List<String> listTenors = GetDateList(shortName);
 
-            BidirectionalMapping<string, int> dicTemp = new BidirectionalMapping<string, int>();
+            BidirectionalMapping<string, int> dicTenor = new BidirectionalMapping<string, int>();
             foreach (string tenor in listTenors)
             {
                 DateTime valdate = Calender.AdvanceDateSimple(pair, this.bDate, tenor, 1);
 
                 int d = (valdate - DateTimeEx.ServerTime.Date).Days;
 
-                dicTemp.Add(tenor, d);
+                dicTenor.Add(tenor, d);
             }
 
-            if (dicTemp.Count > 0)
+            if (dicTenor.Count > 0)
             {
                 try
                 {
-                    int minDays = dicTemp.GetAllT2().Min();
-                    string minTenors = dicTemp.GetT1(minDays);
+                    int minDays = dicTenor.GetAllT2().Min();
+                    string minTenor = dicTenor.GetT1(minDays);
 
-                    double atm = GetSigmaParams4C(shortName, minTenors, dealDirection, callputFlag, OptionPriceTerm.ATM);
-                    double rr10 = GetSigmaParams4C(shortName, minTenors, dealDirection, callputFlag, OptionPriceTerm.RR10);
-                    double bf10 = GetSigmaParams4C(shortName, minTenors, dealDirection, callputFlag, OptionPriceTerm.BF10);
+                    double atm = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.ATM);
+                    double rr10 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.RR10);
+                    double bf10 = GetSigmaParams4C(shortName, minTenor, dealDirection, callputFlag, OptionPriceTerm.BF10);
 
                     double p10_call = atm + bf10 + rr10 / 2;
                     double p10_put = atm + bf10 - rr10 / 2;
@@ -483,16 +482,16 @@ namespace Brivalin.DX.Common.Option.VolSurface
                     {
                         Galvefen.Model.DX.DxVolsurface dx = this.dicVolsurface.GetT2(shortName);
 
-                        int tempV = Convert.ToInt32(Calender.AdvanceDateSimple(pair, this.bDate, minTenors, 1).ToString("yyyyMMdd"));
+                        int calDate = Convert.ToInt32(Calender.AdvanceDateSimple(pair, this.bDate, minTenor, 1).ToString("yyyyMMdd"));
 
-                        rd = GetInterestRate(dx.Ccy1depocurve, bDate, tempV);
-                        rf = GetInterestRate(dx.Ccy2depocurve, bDate, tempV);
+                        rf = GetInterestRate(dx.Ccy1depocurve, bDate, calDate);
+                        rd = GetInterestRate(dx.Ccy2depocurve, bDate, calDate);
                     }
 
                     double t = DateExHelper.Days2Year(minDays);
 
-                    minK = MathExHelper.CalStrikeByDelta(-1, S, -0.1, rf, rd, p10_put, t);
-                    maxK = MathExHelper.CalStrikeByDelta(1, S, 0.1, rf, rd, p10_call, t);
+                    minK = MathExHelper.CalStrikeByDelta(-1, S, -0.1, rd, rf, p10_put, t);
+                    maxK = MathExHelper.CalStrikeByDelta(1, S, 0.1, rd, rf, p10_call, t);
                     nRet = 0;
                 }
                 catch (Exception ex)
@@ -574,11 +573,11 @@ namespace Brivalin.DX.Common.Option.VolSurface
                 list.Add(surfaceOut);
 
                 DxVolsurface dx = surfaceInput.DxVolsurface;
-                double rd = GetInterestRate(dx.Ccy1depocurve, this.bDate, int.Parse(tennorInfo.valDate));
-                double rf = GetInterestRate(dx.Ccy2depocurve, this.bDate, int.Parse(tennorInfo.valDate));
-                double fwdRate = MathExHelper.CalFwdRate(surfaceInput.SpotRate, rf, rd, this.bDate.ToString() ?? "", tennorInfo.valDate);
+                double rf = GetInterestRate(dx.Ccy1depocurve, this.bDate, int.Parse(tennorInfo.valDate));
+                double rd = GetInterestRate(dx.Ccy2depocurve, this.bDate, int.Parse(tennorInfo.valDate));
+                double fwdRate = MathExHelper.CalFwdRate(surfaceInput.SpotRate, rd, rf, this.bDate.ToString(), tennorInfo.valDate);
 
-                double[] impliedVols = GetImpliedVol4C(dx.VolsurfaceShortname, dx.Pair, fwdRate, rf, rd, surfaceInput.DealDirection, surfaceInput.CallPutFlag, interpolationMethod, surfaceInput.xAxis, tennorInfo.days, surfaceInput.StickyRule);
+                double[] impliedVols = GetImpliedVol4C(dx.VolsurfaceShortname, dx.Pair, fwdRate, rd, rf, surfaceInput.DealDirection, surfaceInput.CallPutFlag, interpolationMethod, surfaceInput.xAxis, tennorInfo.days, surfaceInput.StickyRule);
 
                 for (int index = 0; index < surfaceInput.xAxis.Length; index++)
                 {
@@ -589,7 +588,7 @@ namespace Brivalin.DX.Common.Option.VolSurface
                         impliedVols[index] = 0;
                     }
 
-                    surfaceOut.zValues[index] = impliedVols[index].ToString() ?? "";
+                    surfaceOut.zValues[index] = impliedVols[index].ToString();
 
                 }
             }
