@@ -49,11 +49,11 @@ namespace Brivalin.DX.Common.Option.Func
 
             if (resp != null && resp.Body != null)
             {
-                foreach (var i in resp.Body)
+                foreach (var reply in resp.Body)
                 {
                     var item = new FuncOut();
-                    item.Tenor = i.TENOR;
-                    item.Maturity = i.ENDDATE;
+                    item.Tenor = reply.TENOR;
+                    item.Maturity = reply.ENDDATE;
                     lstOut.Add(item);
                 }
             }

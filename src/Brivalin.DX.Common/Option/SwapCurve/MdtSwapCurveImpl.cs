@@ -72,8 +72,8 @@ namespace Brivalin.DX.Common.Option.SwapCurve
                     DateTime dtMaturitiy;
                     if (DateExHelper.TryParseExact(maturities[i], out dtMaturitiy))
                     {
-                        SwapDataOut maturity = new SwapDataOut();
-                        maturity.Maturity = maturities[i];
+                        SwapDataOut dataOut = new SwapDataOut();
+                        dataOut.Maturity = maturities[i];
 
                         int day = (dtMaturitiy - DateTimeEx.ServerTime).Days;
                         int point1Idx = day.Match(days);
@@ -91,8 +91,8 @@ namespace Brivalin.DX.Common.Option.SwapCurve
                                 pt = day.LinearInterpolation(days[point1Idx], days[point1Idx + 1], (double)pts[point1Idx], (double)pts[point1Idx + 1]);
                                 break;
                         }
-                        maturity.Points = (decimal)pt;
-                        result.Add(maturity);
+                        dataOut.Points = (decimal)pt;
+                        result.Add(dataOut);
                     }
                 }
             }

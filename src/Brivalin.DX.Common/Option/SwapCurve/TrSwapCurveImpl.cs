@@ -67,17 +67,17 @@ namespace Brivalin.DX.Common.Option.SwapCurve
             {
                 foreach (var m in resp.Body)
                 {
-                    var out1 = new SwapDataOut();
-                    out1.Maturity = m.MATURITY;
+                    var dataOut = new SwapDataOut();
+                    dataOut.Maturity = m.MATURITY;
                     if (isBid)
                     {
-                        out1.Points = m.BID.HasValue ? m.BID.Value : 0;
+                        dataOut.Points = m.BID.HasValue ? m.BID.Value : 0;
                     }
                     else
                     {
-                        out1.Points = m.ASK.HasValue ? m.ASK.Value : 0;
+                        dataOut.Points = m.ASK.HasValue ? m.ASK.Value : 0;
                     }
-                    outs.Add(out1);
+                    outs.Add(dataOut);
                 }
             }
             return outs;
