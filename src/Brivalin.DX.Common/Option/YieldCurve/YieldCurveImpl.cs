@@ -10,7 +10,6 @@ using Galvefen.Foundation.Condition;
 using Galvefen.Foundation.Message;
 using Galvefen.Foundation.Utils;
 using Galvefen.Model.DX;
-using Galvefen.Model.Enum;
 
 namespace Brivalin.DX.Common.Option.YieldCurve
 {

@@ -17,7 +17,7 @@ namespace Galvefen.Foundation.Utils
         /// </summary>
         public static double LinearInterpolation(this int x, int x1, int x2, double y1, double y2)
         {
-            return y1 + (y2 - y1) * (x - x1) / (double)(x2 - x1);
+            return y1 + (y2 - y1) * (x - x1) / (x2 - x1);
         }
 
         /// <summary>

@@ -1,1 +1,0 @@
-namespace Brivalin.DX.Common.Option.Spot { }
