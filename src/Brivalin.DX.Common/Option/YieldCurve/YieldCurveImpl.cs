@@ -441,7 +441,7 @@ namespace Brivalin.DX.Common.Option.YieldCurve
                 for (int i = 0; i < zeroRates.Length; i ++ )
                 {
                     YieldCurveOut model = new YieldCurveOut();
-                    model.Maturity = inputDates[i].ToString() ?? "";
+                    model.Maturity = inputDates[i].ToString();
                     model.ZeroRate = zeroRates[i];
                     model.ForwardRate = forwardRates[i];
                     model.DiscountFactor = discountFactors[i];
